@@ -1,0 +1,5 @@
+namespace TelroTia
+{
+    /// <summary>Single button visual type.</summary>
+    public enum BtnKind { Nav, Small, Play, Win }
+}
