@@ -61,7 +61,7 @@ namespace TelroTia {
 		const float Bigger = 1.2f;
 		// The composition is laid out for 840x572 at 96 dpi. Extra display pixels
 		// make the same composition larger.
-		const int MainW = 840, MainH = 572;
+		public const int MainW = 840, MainH = 572;
 		/// <summary>
 		/// S is the global scale used by every layout and paint helper. Init must run before any
 		/// control is built or painted.

@@ -720,6 +720,20 @@ namespace TelroTia
             // {0} appears twice and {1} once; both languages keep that pattern.
             A("add.ca.portal", "The server's certificate is for {0}, but the portal name you entered is {1}: the game will refuse it. Remove this entry and add it again with {0}.", "Сертификат сервера выдан для {0}, а введённое имя портала {1}: игра его не примет. Удалите эту запись и добавьте снова с {0}.");
             A("add.ca.trustfail", "Windows did not add the certificate (permission refused?). Remove this entry and add it again to retry.", "Windows не добавила сертификат (отказано в разрешении?). Удалите эту запись и добавьте снова, чтобы повторить.");
+            A("add.title", "Add a server", "");
+            A("add.go", "Add", "");
+            A("add.bad", "{0}: please check this field.", "");
+            A("setup.title", "Setup", "");
+            A("setup.find", "Looking for your WoW Forever game...", "");
+            A("setup.pick", "Choose your game folder:", "");
+            A("setup.none", "Your game was not found. Press Browse... and choose its folder.", "");
+            A("setup.use", "Use this folder", "");
+            A("setup.nocert", "The package has no certificate of its own (certs\\ca.pem).", "");
+            A("setup.cert", "This PC trusts the server's certificate.", "");
+            A("setup.cert.fail", "The server's certificate could not be trusted (code {0}).", "");
+            A("setup.hosts", "{0} points at this PC.", "");
+            A("setup.hosts.fail", "The hosts file could not be changed (code {0}).", "");
+            A("setup.install", "Installing the server (repack\\install.ps1)...", "");
 
             // -- Game settings (rates, saved in the user's own config file) --
             A("btn.gamesettings", "Game settings...", "Настройки игры...");
