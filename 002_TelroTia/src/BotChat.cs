@@ -15,7 +15,7 @@ using Microsoft.Win32;
 namespace TelroTia
 {
     /// Bot chat: finds, starts and stops the local Ollama server that the bots talk through.
-    public static class BotChat
+    public static partial class BotChat
     {
         public const string Api = "http://127.0.0.1:11434";
         public const string SetupUrl = "https://ollama.com/download/OllamaSetup.exe";

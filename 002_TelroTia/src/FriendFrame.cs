@@ -116,72 +116,68 @@ namespace TelroTia
     // The Bots button's window: three sizes for how many bots walk around, or Off.
     public class BotCountForm : FriendFrame
     {
-        private const int SlotW = 136;
+        const int SlotW = 136;
+        readonly string root;
+        readonly int ramGb, recommended;
+        readonly Action<string> openFile;
+        public bool Changed;
+        FButton btnFile, btnRealm, btnGame, btnDone;
+        FCheck chkOn;
+        string laterOn;
+        int current;
+        string[] numbers;
+        string later;
+        FButton[] pick = new FButton[BotCount.Values.Length + 1];   // to the last, the Off one
+        bool on = true;
+        string note = ""; Color noteColor = Color.Empty;
 
-        private readonly string root;
-        private readonly int ramGb, recommended;
-        private readonly Action<string> openFile;
-        public bool Changed;  // whether anything was written
-        /// <summary>
-        /// Four buttons: indices 0 to 2 are the sizes and 3 is BotCount.Off, the same numbers that
-        /// Current returns.
-        /// </summary>
-        private FButton[] pick = new FButton[4];
-        private FButton btnFile, btnRealm, btnDone;
-        private int current;
-        private string[] numbers;
-        private string later, note = "";
-        private Color noteColor = Color.Empty;
-
-        /// <summary>
-        /// Off takes the leftmost slot and the sizes follow it. With 152 per slot, Off sits at 44,
-        /// Low at 196, Normal at 348 and High at 500.
-        /// </summary>
-        private static int SlotX(int p) { return 44 + (p == BotCount.Off ? 0 : p + 1) * 152; }
-
-        public BotCountForm(string root, Action<string> openFile)
-            : base(Lang.T("bots.title"))
+        public BotCountForm(string root, Action<string> openFile) : base(Lang.T("bots.title"))
         {
             this.root = root;
             this.openFile = openFile;
             ramGb = BotChat.RamGb();
             recommended = BotCount.Recommended(ramGb);
-            for (int i = 0; i < 4; i++)
+            chkOn = new FCheck();
+            chkOn.Text = Lang.T("bots.master");
+            chkOn.SetBounds(40, 196, 600, 28);
+            chkOn.Click += delegate { Switch(chkOn.Checked); };
+            Controls.Add(chkOn);
+            for (int p = 0; p < BotCount.Values.Length; p++)
             {
-                // Copied into a loop-local variable so that each handler keeps its own index
-                // rather than the loop's final value.
-                int which = i;
-                pick[i] = Mk(Lang.T(BotCount.NameKey(i)), BtnKind.Small, SlotX(i), 282, SlotW, 40);
-                pick[i].Click += delegate { Choose(which); };
+                int which = p;
+                pick[p] = Mk(Lang.T(BotCount.NameKey(p)), BtnKind.Small, SlotX(p), 282, SlotW, 40);
+                pick[p].Click += delegate { Choose(which); };
             }
-            btnFile = Mk(Lang.T("bots.file"), BtnKind.Small, 44, 458, 220, 40);
+            pick[BotCount.Off] = Mk(Lang.T(BotCount.NameKey(BotCount.Off)), BtnKind.Small, SlotX(BotCount.Off), 282, SlotW, 40);
+            pick[BotCount.Off].Click += delegate { Choose(BotCount.Off); };
+            btnFile = Mk(Lang.T("bots.file"), BtnKind.Small, 44, 458, 170, 40);
             btnFile.Click += delegate
             {
+                // Opens the file that sets the value later when there is one, and rereads once
+                // openFile returns.
                 if (openFile != null) openFile(later ?? BotChat.LocalConf(root));
-                // Runs after openFile returns; if the editor opens without blocking, the file is
-                // re-read before any edits are saved.
-                Read();  // re-read what the file says
+                Read();
             };
-            btnRealm = Mk(Lang.T("btn.realmtype"), BtnKind.Small, 276, 458, 180, 40);
+            btnRealm = Mk(Lang.T("btn.realmtype"), BtnKind.Small, 224, 458, 150, 40);
             btnRealm.Click += delegate
             {
-                using (RealmTypeForm f = new RealmTypeForm(root))
-                {
-                    f.ShowDialog(this);
-                    if (f.Changed) Changed = true;
-                }
+                using (var f = new RealmTypeForm(root)) { f.ShowDialog(this); if (f.Changed) Changed = true; }
+            };
+            btnGame = Mk(Lang.T("btn.gamesettings"), BtnKind.Small, 384, 458, 152, 40);
+            btnGame.Click += delegate
+            {
+                using (var f = new GameSettingsForm(root)) { f.ShowDialog(this); if (f.Changed) Changed = true; }
             };
             btnDone = Mk(Lang.T("chat.close"), BtnKind.Small, 548, 458, 88, 40);
             btnDone.Click += delegate { Close(); };
-
             try
             {
-                // Adopt runs before the first Read, so the first display already shows any size
-                // note it wrote.
-                List<string> adopted = BotCount.Adopt(root);
-                if (adopted.Count > 0)
+                // Adopt runs before the first Read so the buttons show the adopted state. A
+                // failure goes to the note instead of stopping the window.
+                var done = BotCount.Adopt(root);
+                if (done.Count > 0)
                 {
-                    note = Lang.T("bots.adopted", string.Join(", ", adopted.ToArray()), Path.GetFileName(BotChat.LocalConf(root)));
+                    note = Lang.T("bots.adopted", string.Join(", ", done.ToArray()), Path.GetFileName(BotChat.LocalConf(root)));
                     noteColor = Skin.OkColor;
                 }
             }
@@ -189,29 +185,61 @@ namespace TelroTia
             Read();
         }
 
-        private void Read()
+        /// <summary>
+        /// Off takes the first slot at x=44, and the sizes move one slot right: 196, 348, 500. The
+        /// step is 152, which is SlotW plus a 16 gap.
+        /// </summary>
+        static int SlotX(int p) { return 44 + (p == BotCount.Off ? 0 : p + 1) * 152; }
+
+        void Read()
         {
+            on = BotSwitch.IsOn(root, out laterOn);
+            chkOn.Checked = on;
+            chkOn.Invalidate();
             current = BotCount.Current(root, out numbers, out later);
-            // A -1 or -2 result leaves no button selected.
-            for (int i = 0; i < 4; i++) pick[i].Selected = i == current;
+            for (int p = 0; p < pick.Length; p++)
+            {
+                pick[p].Selected = p == current;
+                // With the master switch off, every size button is disabled. A current of -1 or -2
+                // selects none.
+                pick[p].Enabled = on;
+            }
             Invalidate();
         }
 
-        private void Choose(int p)
+        void Switch(bool wantOn)
         {
             try
             {
-                List<string> laterOff;
-                int migrated = BotCount.Write(root, p, out laterOff);
+                List<string> offLater;
+                int done = BotSwitch.Write(root, wantOn, out offLater);
                 Changed = true;
-                // migrated is the number of old keys cleared, used only for the tidied note.
-                // laterOff lists what was switched off in the second file.
-                note = (p == BotCount.Off ? Lang.T("bots.savedoff") : Lang.T("bots.saved", Lang.T(BotCount.Names[p]), BotCount.Describe(BotCount.Values[p])))
-                    + (migrated > 0 ? " " + Lang.T("bots.tidied", migrated, Path.GetFileName(BotChat.LocalConf(root))) : "")
-                    + (laterOff.Count > 0 ? " " + Lang.T("bots.lateroff", string.Join(", ", laterOff.ToArray())) : "");
+                note = Lang.T(wantOn ? "bots.savedmasteron" : "bots.savedmasteroff")
+                    + (done > 0 ? " " + Lang.T("bots.tidied", done, Path.GetFileName(BotChat.LocalConf(root))) : "")
+                    + (offLater.Count > 0 ? " " + Lang.T("bots.lateroff", string.Join(", ", offLater.ToArray())) : "");
                 noteColor = Skin.OkColor;
             }
             catch (Exception ex) { note = Lang.T("bots.failed", ex.Message); noteColor = Skin.BadColor; }
+            // Read runs even after a failure, so the display matches the file.
+            Read();
+        }
+
+        void Choose(int p)
+        {
+            try
+            {
+                List<string> offLater;
+                int done = BotCount.Write(root, p, out offLater);
+                Changed = true;
+                note = (p == BotCount.Off
+                        ? Lang.T("bots.savedoff")
+                        : Lang.T("bots.saved", Lang.T(BotCount.Names[p]), BotCount.Describe(BotCount.Values[p])))
+                    + (done > 0 ? " " + Lang.T("bots.tidied", done, Path.GetFileName(BotChat.LocalConf(root))) : "")
+                    + (offLater.Count > 0 ? " " + Lang.T("bots.lateroff", string.Join(", ", offLater.ToArray())) : "");
+                noteColor = Skin.OkColor;
+            }
+            catch (Exception ex) { note = Lang.T("bots.failed", ex.Message); noteColor = Skin.BadColor; }
+            // Changed is set only when the write returned. Read resyncs either way.
             Read();
         }
 
@@ -219,35 +247,44 @@ namespace TelroTia
         {
             Graphics g = e.Graphics;
             Paint0(g, Lang.T("bots.title"));
-            using (Font big = Art.Ui(10.0f), small = Art.Ui(9.0f))
+            using (Font ui = Art.Ui(10.0f), uis = Art.Ui(9.0f))
             {
-                // recommended is always 0 to 2 here, because Recommended never returns Off.
-                string ram = ramGb > 0 ? Lang.T("bots.ram", ramGb, Lang.T(BotCount.Names[recommended])) : "";
-                Skin.Text(g, Lang.T("bots.what") + (ram.Length > 0 ? " " + ram : ""), big, Skin.Txt,
-                    new RectangleF(44, 198, W - 88, 74), null);
-                using (StringFormat fmt = new StringFormat())
+                var memory = ramGb > 0
+                    ? Lang.T("bots.ram", ramGb, Lang.T(BotCount.Names[recommended]))
+                    : "";
+                Skin.Text(g, Lang.T("bots.what") + (memory.Length > 0 ? " " + memory : ""), ui, on ? Skin.Txt : Skin.Txt2, new RectangleF(44, 228, 592, 52), null);
+                using (var sf = new StringFormat { Alignment = StringAlignment.Center })
                 {
-                    fmt.Alignment = StringAlignment.Center;
-                    for (int i = 0; i < 3; i++)  // Low/Normal/High under their slots
-                    {
+                    for (int i = 0; i < BotCount.Values.Length; i++)
                         Skin.Text(g, Lang.T("bots.sub", BotCount.Values[i][1], BotCount.Values[i][2]) + "\n"
-                            + (i == recommended ? Lang.T("bots.best") : Lang.T("bots.ram" + i)),
-                            small, i == recommended ? Skin.Gold : Skin.Txt2, new RectangleF(SlotX(i) - 6, 326, SlotW + 12, 52), fmt);
-                    }
-                    Skin.Text(g, Lang.T("bots.offsub"), small, Skin.Txt2, new RectangleF(SlotX(BotCount.Off) - 6, 326, SlotW + 12, 52), fmt);
+                                + (i == recommended ? Lang.T("bots.best") : Lang.T("bots.ram" + i)),
+                            uis, i == recommended ? Skin.Gold : Skin.Txt2, new RectangleF(SlotX(i) - 6, 326, SlotW + 12, 52), sf);
+                    Skin.Text(g, Lang.T("bots.offsub"), uis, Skin.Txt2, new RectangleF(SlotX(BotCount.Off) - 6, 326, SlotW + 12, 52), sf);
                 }
-                string now = current == BotCount.Off ? Lang.T("bots.nowoff")
-                           : current >= 0 ? Lang.T("bots.now", Lang.T(BotCount.Names[current]), BotCount.Describe(numbers))
-                           : current == -1 ? Lang.T("bots.own", BotCount.Describe(numbers))
-                           : Lang.T("bots.none");
-                if (later != null) now += " " + Lang.T("bots.later", Path.GetFileName(later));
-                // Shows the config's path only when the server folder has been moved from
-                // root\server, so the player can see which file is being edited.
+                string what = !on
+                    ? Lang.T("bots.nowmasteroff")
+                    : current == BotCount.Off
+                        ? Lang.T("bots.nowoff")
+                        : current >= 0 ? Lang.T("bots.now", Lang.T(BotCount.Names[current]), BotCount.Describe(numbers))
+                        : current == -1 ? Lang.T("bots.own", BotCount.Describe(numbers))
+                        : Lang.T("bots.none");
+                // The master-switch file takes priority; the size file is mentioned only while the
+                // bots are on.
+                if (laterOn != null)
+                    what += " " + Lang.T("bots.masterlater", Path.GetFileName(laterOn));
+                else
+                    if (on && later != null)
+                        what += " " + Lang.T("bots.later", Path.GetFileName(later));
+                // Paths are compared in full and without case; the file location is shown only
+                // when the server folder is not root\server.
                 if (!string.Equals(Path.GetFullPath(DevOverrides.ServerDir(root)), Path.GetFullPath(Path.Combine(root, "server")), StringComparison.OrdinalIgnoreCase))
-                    now += " " + Lang.T("bots.where", BotChat.LocalConf(root));
-                Skin.Text(g, now, small, later != null ? Skin.WarnColor : Skin.Txt2, new RectangleF(44, 380, W - 88, 36), null);
-                Skin.Text(g, note.Length > 0 ? note : Lang.T("bots.restart"), small, noteColor == Color.Empty ? Skin.Txt2 : noteColor,
-                    new RectangleF(44, 416, W - 88, 40), null);
+                    what += " " + Lang.T("bots.where", BotChat.LocalConf(root));
+
+                Skin.Text(g, what, uis,
+                    laterOn != null || (on && later != null) ? Skin.WarnColor : Skin.Txt2,
+                    new RectangleF(44, 380, 592, 36), null);
+                Skin.Text(g, note.Length > 0 ? note : Lang.T("bots.restart"), uis,
+                    noteColor == Color.Empty ? Skin.Txt2 : noteColor, new RectangleF(44, 416, 592, 40), null);
             }
         }
     }

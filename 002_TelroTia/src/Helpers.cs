@@ -224,7 +224,7 @@ namespace TelroTia {
 				using (var pen = new Pen(Color.FromArgb(230, 0, 0, 0))) g.DrawPath(pen, path);
 			}
 		}
-		public static void Text(Graphics g, string text, Font f, Color c, RectangleF r, StringFormat sf) {
+		public static void Text(Graphics g, string text, Font f, Color c, RectangleF r, StringFormat sf = null) {
 			using (var black = new SolidBrush(Color.FromArgb(235, 0, 0, 0))) {
 				foreach (var o in Ring) {
 					var rr = r; rr.Offset(o.X, o.Y);

@@ -10,7 +10,7 @@ namespace TelroTia
     /// language. All entries are made by the static constructor and never changed afterwards.
     /// Looking up an unknown key returns the key itself instead of failing.
     /// </summary>
-    public static class Lang
+    public static partial class Lang
     {
         /// <summary>
         /// The current language. Only "ru" selects the Russian column; any other value gives
@@ -755,6 +755,7 @@ namespace TelroTia
             // {0} is the file the values were written to.
             A("game.saved", "Saved in {0}. A running server restarts when you close the Bots window.", "Сохранено в {0}. Запущенный сервер перезапустится, когда вы закроете окно «Боты».");
             A("game.restart", "A change takes effect when the server restarts (done for you when you close the Bots window).", "Изменение действует после перезапуска сервера (он перезапустится сам, когда вы закроете окно «Боты»).");
+            ChatTexts();
         }
 
         /// <summary>
