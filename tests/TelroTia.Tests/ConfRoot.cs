@@ -1,0 +1,26 @@
+using System;
+using System.IO;
+using TelroTia;
+
+namespace TelroTia.Tests
+{
+    // A package root of its own for each test, deleted afterwards.
+    public abstract class ConfRoot : IDisposable
+    {
+        protected readonly string root = Path.Combine(Path.GetTempPath(), "telrotia-" + Guid.NewGuid().ToString("N"));
+        protected string Local { get { return BotChat.LocalConf(root); } }
+
+        // Writes a .conf beside the launcher's own file (or the launcher's own, by its name).
+        protected string Conf(string name, params string[] lines)
+        {
+            string path = Path.Combine(BotChat.ConfDir(root), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.WriteAllLines(path, lines);
+            return path;
+        }
+
+        protected static string[] Lines(string path) { return File.ReadAllLines(path); }
+
+        public void Dispose() { try { Directory.Delete(root, true); } catch (Exception) { } }
+    }
+}
