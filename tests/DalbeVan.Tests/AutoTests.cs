@@ -7,14 +7,14 @@ namespace DalbeVan.Tests
 {
     public class AutoTests
     {
-        internal static int Run(params string[] args)
+        internal static int Run(out string output, params string[] args)
         {
             var psi = new ProcessStartInfo("mono", "\"" + typeof(DalbeVan.Program).Assembly.Location + "\" " + string.Join(" ", args));
             psi.UseShellExecute = false;
             psi.RedirectStandardOutput = true;
             using (var p = Process.Start(psi))
             {
-                p.StandardOutput.ReadToEnd();
+                output = p.StandardOutput.ReadToEnd();
                 p.WaitForExit();
                 return p.ExitCode;
             }
@@ -23,7 +23,28 @@ namespace DalbeVan.Tests
         [Fact]
         public void AutoGivesTwoForAMissingFolder()
         {
-            Assert.Equal(2, Run("--auto", "\"" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "\"", "--no-run"));
+            string output;
+            Assert.Equal(2, Run(out output, "--auto", "\"" + Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N")) + "\"", "--no-run"));
+        }
+
+        [Fact]
+        public void AutoWritesThePackageKeepingOneBackup()
+        {
+            string dir = Payload.NewDir(), output;
+            File.WriteAllText(Path.Combine(dir, "README-70938.txt"), "old");
+            File.WriteAllText(Path.Combine(dir, "README-70938.txt.bak-20000101-000000"), "older");
+            int code = Run(out output, "--auto", "\"" + dir + "\"", "--no-run");
+            Payload.AssertWritten(dir);
+            if (Payload.FirstMissing != null)
+            {
+                // Until 003 and 002 build their .exe the run stops at the first file it lacks.
+                Assert.Equal(1, code);
+                Assert.Contains("内嵌资源缺失：" + Payload.FirstMissing, output);
+                return;
+            }
+            Assert.Equal(0, code);
+            string bak = Assert.Single(Directory.GetFiles(dir, "README-70938.txt.bak-*"));
+            Assert.Equal("old", File.ReadAllText(bak));
         }
     }
 }
