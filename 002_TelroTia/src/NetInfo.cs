@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Net;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
@@ -32,6 +33,26 @@ namespace TelroTia
                                                 "hamachi", "tailscale" })
                 if (s.Contains(k)) return true;
             return false;
+        }
+
+        // {label, IPv4} of each VPN adapter that is up: the virtual adapters, less loopback and the
+        // virtual machines' own switches.
+        public static List<string[]> VpnAddresses()
+        {
+            List<string[]> r = new List<string[]>();
+            try
+            {
+                foreach (NetworkInterface ni in NetworkInterface.GetAllNetworkInterfaces())
+                {
+                    if (ni.OperationalStatus != OperationalStatus.Up || ni.NetworkInterfaceType == NetworkInterfaceType.Loopback || !IsVirtual(ni)) continue;
+                    string s = (ni.Description + " " + ni.Name).ToLowerInvariant();
+                    if (s.Contains("hyper-v") || s.Contains("vmware") || s.Contains("virtualbox")) continue;
+                    foreach (UnicastIPAddressInformation u in ni.GetIPProperties().UnicastAddresses)
+                        if (u.Address.AddressFamily == AddressFamily.InterNetwork) { r.Add(new string[] { ni.Name, u.Address.ToString() }); break; }
+                }
+            }
+            catch (Exception) { }
+            return r;
         }
 
         private static string LanIp(bool realOnly)
