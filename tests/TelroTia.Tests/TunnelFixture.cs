@@ -52,10 +52,8 @@ namespace TelroTia.Tests
             File.Copy(Path.Combine(Dir, "run.pem"), trustFile);
             Environment.SetEnvironmentVariable("CLOUDFLARED_STANDIN_PFX", Path.Combine(Dir, "tls.pfx"));
 
-            // Built with the solution beside the tests.
-            string up = AppDomain.CurrentDomain.BaseDirectory;
-            while (up != null && !Directory.Exists(Path.Combine(up, "stubs"))) up = Path.GetDirectoryName(up.TrimEnd('/'));
-            StandIn = Path.Combine(up ?? "", "stubs", "cloudflared", "bin", "Debug", "net48", "cloudflared.exe");
+            // Copied beside the tests (Directory.Build.targets).
+            StandIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudflared.exe");
 
             login = new TlsServer(1119, Pfx("server"), delegate (Stream s) { s.Read(new byte[1], 0, 1); });
         }
