@@ -254,7 +254,7 @@ namespace TelroTia
             }
             Cursor = Cursors.Default;
             byte[] ca; string portal;
-            try { ca = FriendCert.PickCa(chain, null, out portal); }
+            try { ca = FriendCert.PickCa(chain, new byte[0], out portal); }   // any CA of the chain
             catch (Exception ex)
             {
                 MessageBox.Show(this, Lang.T("add.ca.bad", s.Name, ex.Message), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
