@@ -231,7 +231,7 @@ public sealed class SettingsWindow : Window
         b.Template = BuildTemplate(null, 0);
     }
 
-    Button NeonButton(string text, double width = 0, bool primary = false, RoutedEventHandler onClick = null)
+    internal static Button NeonButton(string text, double width = 0, bool primary = false, RoutedEventHandler onClick = null)
     {
         var b = new Button { Content = text, Width = width, Height = 36, Cursor = Cursors.Hand, FontSize = 13.5, FontWeight = FontWeights.SemiBold };
         if (primary)
@@ -434,10 +434,10 @@ public sealed class SettingsWindow : Window
         return int.TryParse(box.Text.Trim(), out v) && v > 0 && v < 65536 ? v : fallback;
     }
 
-    static readonly System.Windows.Media.Brush Accent = new SolidColorBrush(Color.FromRgb(0x00, 0xFF, 0xFF));
-    static readonly System.Windows.Media.Brush Text = new SolidColorBrush(Color.FromRgb(0xDC, 0xF0, 0xFF));
-    static readonly System.Windows.Media.Brush Subtle = new SolidColorBrush(Color.FromRgb(0x8F, 0xC7, 0xDC));
+    internal static readonly System.Windows.Media.Brush Accent = new SolidColorBrush(Color.FromRgb(0x00, 0xFF, 0xFF));
+    internal static readonly System.Windows.Media.Brush Text = new SolidColorBrush(Color.FromRgb(0xDC, 0xF0, 0xFF));
+    internal static readonly System.Windows.Media.Brush Subtle = new SolidColorBrush(Color.FromRgb(0x8F, 0xC7, 0xDC));
     static readonly System.Windows.Media.Brush Faint = new SolidColorBrush(Color.FromRgb(0x4E, 0x6A, 0x80));
-    static readonly System.Windows.Media.Brush Amber = new SolidColorBrush(Color.FromRgb(0xFF, 0xB3, 0x00));
-    static readonly System.Windows.Media.Brush Danger = new SolidColorBrush(Color.FromRgb(0xFF, 0x32, 0x32));
+    internal static readonly System.Windows.Media.Brush Amber = new SolidColorBrush(Color.FromRgb(0xFF, 0xB3, 0x00));
+    internal static readonly System.Windows.Media.Brush Danger = new SolidColorBrush(Color.FromRgb(0xFF, 0x32, 0x32));
 }
