@@ -105,20 +105,17 @@ namespace ForeverLauncher
                 }
                 string admin = adminExe == null ? "" : adminExe();
                 if (!string.IsNullOrEmpty(admin)) log.Add(RunAdmin(admin));
-                else if (p != null)
-                {
-                    if (!p.HasExited)
-                    {
-                        p.StandardInput.WriteLine(ShutdownCommand);
-                        p.StandardInput.Close();
-                    }
-                    log.Add(L.Get("srv.console", Name, ShutdownCommand));
-                }
-                else
+                else if (p == null)
                 {
                     // 别人启动的、又没有关库程序：无从优雅关闭
                     log.Add(L.Get("srv.notmine", Name));
                     return log;
+                }
+                else if (!p.HasExited)
+                {
+                    p.StandardInput.WriteLine(ShutdownCommand);
+                    p.StandardInput.Close();
+                    log.Add(L.Get("srv.console", Name, ShutdownCommand));
                 }
                 DateTime until = DateTime.Now.AddSeconds(seconds);
                 if (p != null) p.WaitForExit(seconds * 1000);
