@@ -1,0 +1,95 @@
+using System;
+using System.Diagnostics;
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+
+namespace TelroTia
+{
+    // Host for friends and Join a friend on the Server tab, the hosting state under them, and the
+    // game ports forwarded to a selected tunnel server.
+    public partial class MainForm
+    {
+        Label hostState;
+
+        partial void FriendPlaces()
+        {
+            Mk(pageServer, Lang.T("btn.join"), BtnKind.Small, 312, 88, 200, 34).Click += delegate { JoinFriend(); };
+            Mk(pageServer, Lang.T("btn.host"), BtnKind.Small, 312, 128, 200, 34).Click += delegate { HostFriends(); };
+            hostState = new Label();
+            hostState.SetBounds(312, 166, 200, 40);
+            hostState.Font = Art.Ui(9f); hostState.BackColor = Color.Transparent;
+            pageServer.Controls.Add(hostState);
+            ShowHostState();
+            list.SelectedIndexChanged += delegate { if (Visible) ReachTunnel(Selected); };
+            Shown += delegate
+            {
+                timer.Tick += delegate { ShowHostState(); };
+                ReachTunnel(Selected);
+                if (FirstMode == "join") JoinFriend();
+            };
+        }
+
+        void ShowHostState()
+        {
+            HostState st = new HostState(Root);
+            bool need = Setup.NeedsInstall(Root), on = !need && st.On;
+            hostState.Text = need ? Lang.T("set.host.needinstall") : on ? Lang.T("set.host.on", st.Name) : Lang.T("set.host.off");
+            hostState.ForeColor = on ? Skin.OkColor : Skin.Txt2;
+        }
+
+        void HostFriends()
+        {
+            string need = Setup.NeedsInstall(Root) ? "host.needinstall"
+                : !File.Exists(Path.Combine(Path.Combine(Root, "repack"), "HostForOthers.ps1")) ? "host.needfiles" : null;
+            if (need != null) { MessageBox.Show(this, Lang.T(need), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
+            bool restart;
+            using (HostForm f = new HostForm(Root)) { f.ShowDialog(this); restart = f.RestartWanted; }
+            ShowHostState();
+            // This launcher does not restart the server, so the restart the form asks for is said.
+            if (restart) MessageBox.Show(this, Lang.T("ai.done.next.restart"), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+        }
+
+        // The friend's server from the code joins the list (or updates the same one), saved and picked.
+        void JoinFriend()
+        {
+            Server s;
+            bool manual;
+            using (JoinForm f = new JoinForm(Root, servers))
+            {
+                f.GameDir = delegate { bool picked; return Setup.SavedClient(configDir, out picked); };
+                f.ShowDialog(this);
+                s = f.Result; manual = f.WantManual;
+            }
+            if (s != null)
+            {
+                if (!servers.Contains(s)) servers.Add(s);
+                SaveServers();
+                Fill();
+                SelectServer(s);
+            }
+            if (manual) AddByHand();
+        }
+
+        // A selected tunnel server is reached through this PC's game ports; any other choice frees them.
+        void ReachTunnel(Server s)
+        {
+            if (s == null || !s.IsTunnel) { TunnelJoin.Stop(); return; }
+            try { TunnelJoin.Start(s.Endpoint, s.Token); }
+            catch (PortBusyException ex)
+            {
+                if (!ServerOps.WorldRunning() && !ServerOps.LoginRunning())
+                    MessageBox.Show(this, ex.Message, Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                else if (MessageBox.Show(this, Lang.T("tunnel.ask.stopown", s.Name), Lang.T("app"),
+                        MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
+                {
+                    // The launcher has no way to ask the servers to stop, so they are ended.
+                    foreach (string name in new[] { "worldserver", "bnetserver" })
+                        foreach (Process p in Process.GetProcessesByName(name))
+                            using (p) try { p.Kill(); p.WaitForExit(10000); } catch (Exception) { }
+                    ReachTunnel(s);
+                }
+            }
+        }
+    }
+}
