@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Threading;
 using System.Windows.Forms;
 
 namespace TelroTia
@@ -83,10 +84,12 @@ namespace TelroTia
                 else if (MessageBox.Show(this, Lang.T("tunnel.ask.stopown", s.Name), Lang.T("app"),
                         MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                 {
-                    // The launcher has no way to ask the servers to stop, so they are ended.
+                    // The launcher has no way to ask the servers to stop, so they are ended, and
+                    // the process list is read until they are gone (Mono waits only for its own).
                     foreach (string name in new[] { "worldserver", "bnetserver" })
                         foreach (Process p in Process.GetProcessesByName(name))
-                            using (p) try { p.Kill(); p.WaitForExit(10000); } catch (Exception) { }
+                            using (p) try { p.Kill(); } catch (Exception) { }
+                    for (int i = 0; i < 40 && (ServerOps.WorldRunning() || ServerOps.LoginRunning()); i++) Thread.Sleep(250);
                     ReachTunnel(s);
                 }
             }
