@@ -3,8 +3,9 @@
 # -NoRestart). This one does what the launcher reads back: -On sets the login server
 # (server\bnetserver.conf) to listen on all addresses and records the address friends use in
 # config\friends.txt; -Off takes both back. It prints the HOST_* lines HostForm reads. With no
-# internet here, -Address auto is this PC's address on its default route. A run copies it to
-# <root>\repack\HostForOthers.ps1; HostForm runs it through ServerOps.Run, that is powershell.exe.
+# internet here, -Address auto is this PC's address on its default route (127.0.0.1 without one).
+# A run copies it to <root>\repack\HostForOthers.ps1; HostForm runs it through ServerOps.Run, that
+# is powershell.exe.
 param([switch]$On, [switch]$Off, [string]$Address = 'auto', [string]$Vpn = '', [switch]$NoRestart)
 $ErrorActionPreference = 'Stop'
 $root = Split-Path -Parent $PSScriptRoot
@@ -25,6 +26,7 @@ $lan = [System.Net.NetworkInformation.NetworkInterface]::GetAllNetworkInterfaces
     Where-Object { $_.OperationalStatus -eq 'Up' -and ($_.GetIPProperties().GatewayAddresses | Where-Object { $_.Address.AddressFamily -eq 'InterNetwork' }) } |
     ForEach-Object { $_.GetIPProperties().UnicastAddresses } | Where-Object { $_.Address.AddressFamily -eq 'InterNetwork' } |
     Select-Object -First 1 | ForEach-Object { $_.Address.ToString() }
+if (-not $lan) { $lan = '127.0.0.1' }
 New-Item -ItemType Directory -Force (Split-Path $state) | Out-Null
 Set-Content $state (@("address=$Address") + @(if ($Vpn) { "vpn=$Vpn" }))
 Write-Output 'HOST_STATE=on'
