@@ -180,6 +180,7 @@ namespace TelroTia
             A("err.nofolder", "Choose your game folder (_forever_ with Wow.exe, or _classic_beta_ with WowB.exe) to play.",
                 "Выберите папку игры (_forever_ с Wow.exe или _classic_beta_ с WowB.exe), чтобы играть.");
             A("err.gamerunning", "The game is already running. Close it first.", "Игра уже запущена. Сначала закройте её.");
+            A("err.hosts", "The hosts file could not point {0} at {1}, so the game would not reach this server.", "");
             // {0} is a folder path on a line of its own, between the first line and a blank line.
             A("pkg.temp", "The launcher is running from a temporary folder:\n{0}\n\n"
                 + "This happens when it is opened from inside the zip. Right-click the zip, choose Extract All, "

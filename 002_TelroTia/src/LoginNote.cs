@@ -73,6 +73,9 @@ namespace TelroTia
             RECT rc;
             try
             {
+                // Asked first: where the window calls are missing (Mono), MainWindowHandle stays
+                // zero too.
+                IntPtr fg = GetForegroundWindow();
                 // MainWindowHandle is cached by Process. Refresh makes it look up the current
                 // window.
                 game.Refresh();
@@ -82,7 +85,6 @@ namespace TelroTia
                 // pixels is treated the same.
                 if (!GetWindowRect(h, out rc) || rc.Left <= -10000 || rc.Right - rc.Left < 200) return false;   // minimised
                 r = new Rectangle(rc.Left, rc.Top, rc.Right - rc.Left, rc.Bottom - rc.Top);
-                IntPtr fg = GetForegroundWindow();
                 // The note itself being in front still counts, so it does not hide just because it
                 // was clicked into focus.
                 front = fg == h || fg == Handle;

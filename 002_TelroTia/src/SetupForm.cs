@@ -105,12 +105,12 @@ namespace TelroTia
         }
 
         // The folder's build is checked, asking where it is not one this server accepts.
-        public static bool CheckFolder(IWin32Window owner, string root, string dir)
+        public static bool CheckFolder(IWin32Window owner, string root, string dir, string ask = "build.ask.folder")
         {
             if (Setup.FolderRank(dir) >= 0) return true;
             int u = Setup.FolderUntested(dir);
             if (u >= 0) return Setup.AskUntested(owner, Path.Combine(root, "config"), dir, u);
-            return MessageBox.Show(owner, Setup.AskOtherBuild(dir, BuildOf(dir), Lang.T("build.ask.folder")), Lang.T("app"),
+            return MessageBox.Show(owner, Setup.AskOtherBuild(dir, BuildOf(dir), Lang.T(ask)), Lang.T("app"),
                 MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes;
         }
 
