@@ -72,11 +72,8 @@ namespace TelroTia
             if (pid <= 0) return false;
             try
             {
-                // Looked up by name, not by the pid's own name: Mono names another managed
-                // process after its runtime, yet finds it by its program's name.
-                foreach (Process p in Process.GetProcessesByName(processName))
-                    using (p) if (p.Id == pid && !p.HasExited) return true;
-                return false;
+                using (Process p = Process.GetProcessById(pid))
+                    return !p.HasExited && string.Equals(p.ProcessName, processName, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception) { return false; }
         }
