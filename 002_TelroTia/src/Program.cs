@@ -614,8 +614,10 @@ namespace TelroTia
     // hosts-file edits that point a login portal at an address.
     public static class Hosts
     {
-        static string HostsFile { get { return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),
-            @"drivers\etc\hosts"); } }
+        // Made absolute: where there is no system folder (Mono) it lies under the working folder,
+        // and Mono's File.Exists misses a relative path written with backslashes.
+        static string HostsFile { get { return Path.GetFullPath(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.System),
+            @"drivers\etc\hosts")); } }
 
         // A hosts line redirects only when the portal is a whole FIELD on it,
         // before any `#`: `5.5.5.5 x.actual.battle.net # portal` does not
