@@ -357,7 +357,7 @@ namespace TelroTia
         {
             Server s = Selected;
             List<string> l = new List<string>();
-            l.Add(s == null ? "" : s.Name);
+            if (s != null) l.Add(s.Name);
             l.Add(Lang.T("status.server") + "  " + Lang.T(status[0]));
             if (status[1].Length > 0) l.Add(Lang.T("status.login") + "  " + status[1]);
             if (status[2].Length > 0) l.Add(Lang.T("status.world") + "  " + status[2]);
