@@ -385,7 +385,8 @@ namespace TelroTia
             List<string> t = new List<string>();
             for (int i = 0; i < tabs.Length; i++) t.Add(i == tab ? "[" + tabs[i].Text + "]" : tabs[i].Text);
             b.Add(string.Join(" | ", t.ToArray()));
-            foreach (Control c in pages[tab].Controls) Describe(b, c);
+            foreach (Control c in Controls)
+                if (Array.IndexOf(tabs, c) < 0 && c != btnMin && c != btnCloseX) Describe(b, c);
             if (tab == 0) foreach (string l in Info(Selected)) b.Add(l);
             b.Add(Lang.T("status.title") + ": " + string.Join("; ", StatusLines()));
             if (moved != null) b.Add(Lang.T("moved.status", moved));
