@@ -109,8 +109,10 @@ namespace TelroTia
         {
             string dir = Setup.ClientBase(path);
             if (dir == null) { Say(Setup.InstallHint); return; }
+            bool other = Setup.FolderRank(dir) < 0;
             if (!SetupForm.CheckFolder(this, Root, dir)) return;
-            Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
+            // An untested build just let in counts from now on.
+            if (other) Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
             Setup.SaveClient(configDir, dir, true);
             gameDir = dir;
             PlayState();
@@ -176,8 +178,9 @@ namespace TelroTia
         {
             string block = Blocked(), dir = gameDir;
             if (block != null) { Say(Lang.T(block)); return; }
+            bool other = Setup.FolderRank(dir) < 0;
             if (!SetupForm.CheckFolder(this, Root, dir, "build.ask.play")) return;
-            Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
+            if (other) Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
             Server s = Selected;
             if (s != null)
             {
@@ -188,6 +191,12 @@ namespace TelroTia
                 if (sha != null && !FriendCert.Trusted(sha) && !Ask("ask.untrustedhost")) return;
                 if (status[0] == "status.offline" && !Ask("ask.serveroffline")) return;
             }
+            StartGame(dir);
+        }
+
+        // The game (_forever_\Wow.exe, else _classic_beta_\WowB.exe) with LoginNote over it.
+        void StartGame(string dir)
+        {
             string exe = Path.Combine(Path.Combine(dir, "_forever_"), "Wow.exe");
             if (!File.Exists(exe)) exe = Path.Combine(Path.Combine(dir, "_classic_beta_"), "WowB.exe");
             if (!File.Exists(exe)) { Say(Lang.T("err.nofolder")); return; }

@@ -8,9 +8,8 @@ using Xunit;
 namespace TelroTia.Tests
 {
     // The game folder, its build rules, untested builds and PLAY NOW (T11, T12, T13). Setup's
-    // build lists are shared, so they are restored after each test; this realm keeps 70862 and
-    // 70840 where the built-in list has them.
-    [Collection("setup")]
+    // build lists are shared, so they are restored after each test, and this realm gives them the
+    // values other tests set or read: 70862 and 70840 first, 70862 / 70880 known, patch 10.2.7.
     public class GameTests : ConfRoot, IDisposable
     {
         readonly string[] accepted = Setup.AcceptedBuilds, known = Setup.KnownBuilds, latest = Setup.LatestBuilds;
@@ -31,14 +30,14 @@ namespace TelroTia.Tests
             return p;
         }
 
-        // A realm serving 11.1.7.70862 that also accepts 70840, knows 70880 and lets 70900 in.
+        // A realm serving 10.2.7.70862 that also accepts 70840, knows 70880 and lets 70900 in.
         void Realm()
         {
-            Put("sql/custom/auth/2025_build.sql", "UPDATE realmlist SET gamebuild = 70862;", "INSERT INTO build_info VALUES (70862, 11, 1, 7, NULL);");
+            Put("sql/custom/auth/2025_build.sql", "UPDATE realmlist SET gamebuild = 70862;", "INSERT INTO build_info VALUES (70862, 10, 2, 7, NULL);");
             Put("server/bnetserver.conf", "Realm.AlsoAcceptBuilds = \"70840, x\"");
             Put("repack/client-builds.txt", "70862", "70880", "# tested");
-            Put("config/untested-builds.txt", "11.1.7.70900", "", "11.2.0.70950", "11.1.7.70870");
-            Put("config/client-builds-latest.txt", "# 11.1.8", "70990");
+            Put("config/untested-builds.txt", "10.2.7.70900", "", "10.2.8.70950", "10.2.7.70870");
+            Put("config/client-builds-latest.txt", "# 10.2.9", "70990");
             Setup.LoadAcceptedBuilds(Path.Combine(root, "repack"));
         }
 
@@ -82,17 +81,17 @@ namespace TelroTia.Tests
             Realm();
             Assert.Equal(new[] { "70862", "70840", "70880", "70900" }, Setup.AcceptedBuilds);
             Assert.Equal(new[] { "70862", "70880" }, Setup.KnownBuilds);
-            Assert.Equal("11.1.7", Setup.RealmVersion);
-            Assert.Equal(3, Setup.BuildRank("11.1.7.70900"));
-            Assert.Equal(1, Setup.BuildRank("11, 1, 7, 70840"));
+            Assert.Equal("10.2.7", Setup.RealmVersion);
+            Assert.Equal(3, Setup.BuildRank("10.2.7.70900"));
+            Assert.Equal(1, Setup.BuildRank("10, 2, 7, 70840"));
             Assert.Equal(-1, Setup.BuildRank("170900"));
-            Assert.Equal(Lang.T("build.newer.update", "11.1.8", "70990"), Setup.BuildAdvice("11.1.8.70990"));
+            Assert.Equal(Lang.T("build.newer.update", "10.2.9", "70990"), Setup.BuildAdvice("10.2.9.70990"));
             Assert.Equal(Lang.T("build.newer.wait", "71000"), Setup.BuildAdvice("71000"));
             Assert.Equal(Lang.T("build.older", "70862"), Setup.BuildAdvice(null));
 
             string config = Path.Combine(root, "config");
             Setup.RemoveUntested(config, "70900");
-            Assert.Equal(new[] { "11.2.0.70950", "11.1.7.70870" }, Lines(Path.Combine(config, "untested-builds.txt")));
+            Assert.Equal(new[] { "10.2.8.70950", "10.2.7.70870" }, Lines(Path.Combine(config, "untested-builds.txt")));
             Setup.RemoveUntested(config, "70950");
             Setup.RemoveUntested(config, "70870");
             Assert.False(File.Exists(Path.Combine(config, "untested-builds.txt")));
@@ -102,7 +101,7 @@ namespace TelroTia.Tests
         public void ClientFolderIsTheOneWithBuildInfoAndBackupsAreNamedApart()
         {
             Realm();
-            string game = Game("11.1.7.70900");
+            string game = Game("10.2.7.70900");
             Assert.Equal(Path.GetFullPath(game), Path.GetFullPath(Setup.ClientBase(Path.Combine(game, "_classic_beta_"))));
             Assert.Equal(3, Setup.FolderRank(Setup.ClientBase(game)));
             Assert.Null(Setup.ClientBase(root));
@@ -116,20 +115,20 @@ namespace TelroTia.Tests
         public void UntestedBuildsRemovesTheOneItLetsIn()
         {
             Realm();
-            Put("config/untested-builds.txt", "11.1.7.70900");
+            Put("config/untested-builds.txt", "10.2.7.70900");
             using (UntestedForm f = new UntestedForm(root))
             {
                 typeof(UntestedForm).GetMethod("RemoveBuild", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(f, null);
                 Assert.True(f.Changed);
             }
             Assert.False(File.Exists(Path.Combine(root, "config", "untested-builds.txt")));
-            Assert.Equal(-1, Setup.BuildRank("11.1.7.70900"));
+            Assert.Equal(-1, Setup.BuildRank("10.2.7.70900"));
         }
 
         [Fact]
         public void SettingsRememberTheChosenFolderTheLanguageAndTheLook()
         {
-            string game = Game("11.1.7.70862");
+            string game = Game("10.2.7.70862");
             MainForm f = Launcher(game);
             try
             {
@@ -148,17 +147,18 @@ namespace TelroTia.Tests
         [Fact]
         public void PlayStartsTheGameOnceAndNeedsAFolder()
         {
-            string game = Game("11.1.7.70862");
+            string game = Game("10.2.7.70862");
             MainForm f = Launcher(game);
             Process p = null;
             try
             {
-                ((System.Collections.Generic.List<Server>)Field("servers").GetValue(f)).Clear();
                 Field("gameDir").SetValue(f, null);
+                Field("searching").SetValue(f, true);
+                Assert.Equal("err.searching", Call(f, "Blocked"));
                 Field("searching").SetValue(f, false);
                 Assert.Equal("err.nofolder", Call(f, "Blocked"));
                 Field("gameDir").SetValue(f, Setup.ClientBase(game));
-                Call(f, "Play");
+                Call(f, "StartGame", Field("gameDir").GetValue(f));
                 p = (Process)Field("game").GetValue(f);
                 Assert.False(p.HasExited);
                 Assert.Equal("err.gamerunning", Call(f, "Blocked"));
