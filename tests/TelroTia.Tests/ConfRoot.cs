@@ -1,6 +1,11 @@
 using System;
 using System.IO;
 using TelroTia;
+using Xunit;
+
+// Setup's build lists, Lang and Skin are the program's statics, and the game ports are this
+// machine's: the tests of this part run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace TelroTia.Tests
 {
