@@ -43,7 +43,7 @@ namespace TelroTia
         {
             string need = Setup.NeedsInstall(Root) ? "host.needinstall"
                 : !File.Exists(Path.Combine(Path.Combine(Root, "repack"), "HostForOthers.ps1")) ? "host.needfiles" : null;
-            if (need != null) { MessageBox.Show(this, Lang.T(need), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information); return; }
+            if (need != null) { Say(Lang.T(need)); return; }
             bool restart;
             using (HostForm f = new HostForm(Root)) { f.ShowDialog(this); restart = f.RestartWanted; }
             ShowHostState();
@@ -72,26 +72,26 @@ namespace TelroTia
             if (manual) AddByHand();
         }
 
-        // A selected tunnel server is reached through this PC's game ports; any other choice frees them.
-        void ReachTunnel(Server s)
+        partial void TunnelPlay(Server s, ref bool go) { go = ReachTunnel(s); }
+
+        // A selected tunnel server is reached through this PC's game ports; any other choice frees
+        // them. False when the ports could not be had.
+        bool ReachTunnel(Server s)
         {
-            if (s == null || !s.IsTunnel) { TunnelJoin.Stop(); return; }
-            try { TunnelJoin.Start(s.Endpoint, s.Token); }
+            if (s == null || !s.IsTunnel) { TunnelJoin.Stop(); return true; }
+            try { TunnelJoin.Start(s.Endpoint, s.Token); return true; }
             catch (PortBusyException ex)
             {
-                if (!ServerOps.WorldRunning() && !ServerOps.LoginRunning())
-                    MessageBox.Show(this, ex.Message, Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Warning);
-                else if (MessageBox.Show(this, Lang.T("tunnel.ask.stopown", s.Name), Lang.T("app"),
-                        MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
-                {
-                    // The launcher has no way to ask the servers to stop, so they are ended, and
-                    // the process list is read until they are gone (Mono waits only for its own).
-                    foreach (string name in new[] { "worldserver", "bnetserver" })
-                        foreach (Process p in Process.GetProcessesByName(name))
-                            using (p) try { p.Kill(); } catch (Exception) { }
-                    for (int i = 0; i < 40 && (ServerOps.WorldRunning() || ServerOps.LoginRunning()); i++) Thread.Sleep(250);
-                    ReachTunnel(s);
-                }
+                if (!ServerOps.WorldRunning() && !ServerOps.LoginRunning()) { Say(ex.Message); return false; }
+                if (MessageBox.Show(this, Lang.T("tunnel.ask.stopown", s.Name), Lang.T("app"),
+                        MessageBoxButtons.YesNo, MessageBoxIcon.Question) != DialogResult.Yes) return false;
+                // The launcher has no way to ask the servers to stop, so they are ended, and the
+                // process list is read until they are gone (Mono waits only for its own).
+                foreach (string name in new[] { "worldserver", "bnetserver" })
+                    foreach (Process p in Process.GetProcessesByName(name))
+                        using (p) try { p.Kill(); } catch (Exception) { }
+                for (int i = 0; i < 40 && (ServerOps.WorldRunning() || ServerOps.LoginRunning()); i++) Thread.Sleep(250);
+                return ReachTunnel(s);
             }
         }
     }
