@@ -34,7 +34,7 @@ namespace TelroTia
             {
                 bool left = i < GameSettings.Left.Length;
                 int row = left ? i : i - GameSettings.Left.Length;
-                boxes[i] = Box(left ? 250 : 566, Y0 + row * Row, 70, 24, false, Art.Ui(9.5f));
+                boxes[i] = Box(left ? 256 : 576, Y0 + row * Row, 60, 24, false, Art.Ui(9.5f));
             }
             for (int p = 0; p < skillPick.Length; p++)
             {
@@ -172,10 +172,10 @@ namespace TelroTia
                 {
                     bool left = i < GameSettings.Left.Length;
                     int row = left ? i : i - GameSettings.Left.Length;
-                    Skin.Text(g, Lang.T(nums[i].Label), ui, Skin.Txt, new RectangleF(left ? 44 : 344, Y0 + row * Row + 3, left ? 202 : 218, 22));
+                    Skin.Text(g, Lang.T(nums[i].Label), ui, Skin.Txt, new RectangleF(left ? 44 : 336, Y0 + row * Row + 3, left ? 208 : 238, 22));
                 }
                 string sk = Lang.T("game.skill") + (skill < 0 ? ": " + Lang.T("game.skill.own", string.Join("/", shown, shown.Length - 1 - GameSettings.SkillKeys.Length, GameSettings.SkillKeys.Length)) : "");
-                Skin.Text(g, sk, ui, Skin.Txt, new RectangleF(344, Y0 + 4 * Row + 3, 292, 22));
+                Skin.Text(g, sk, ui, Skin.Txt, new RectangleF(336, Y0 + 4 * Row + 3, 292, 22));
                 Skin.Text(g, note.Length > 0 ? note : Lang.T("game.restart"), small,
                     noteColor == Color.Empty ? Skin.Txt2 : noteColor, new RectangleF(44, 420, 592, 36));
             }

@@ -123,7 +123,7 @@ namespace TelroTia
             try
             {
                 using (Process p = Process.Start(new ProcessStartInfo("notepad.exe", "\"" + file + "\"") { UseShellExecute = true }))
-                    while (wait && p != null && !p.WaitForExit(200)) Application.DoEvents();
+                    if (wait && p != null) p.WaitForExit();
             }
             catch (Exception) { }
         }
@@ -293,6 +293,7 @@ namespace TelroTia
                     bool up = ServerOps.WorldRunning();
                     aiNote += " " + Lang.T(up ? "ai.done.next.restart" : "ai.done.next");
                     aiNoteColor = Skin.OkColor;
+                    AiLook();
                     if (up && MessageBox.Show(this, Lang.T("ai.ask.restart"), Lang.T("app"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         RestartServer();
                 }
