@@ -56,8 +56,9 @@ namespace TelroTia
             aiBox.BackColor = Color.Transparent;
             aiBox.Cursor = Cursors.Hand;
             aiBox.Paint += delegate (object s, PaintEventArgs e) { PaintAiBox(e.Graphics); };
-            aiBox.Click += delegate { ShowTab(2); };
+            aiBox.Click += delegate { ShowTab(2); AiLook(); };
             Controls.Add(aiBox);
+            AiBoxText();
 
             ramGb = BotChat.RamGb();
             vramGb = AiBots.VramGb();
@@ -200,7 +201,9 @@ namespace TelroTia
         {
             if (aiLooking) return;
             aiLooking = true;
-            ThreadPool.QueueUserWorkItem(delegate
+            // Ollama is asked only for the AI bots tab: at exit Mono waits for a request under way.
+            bool ask = pageAi.Visible;
+            new Thread(delegate ()
             {
                 AiState s = new AiState();
                 try
@@ -212,7 +215,7 @@ namespace TelroTia
                     s.OldChat = AiBots.OldChatOn(Root, out s.OldModel);
                     s.World = ServerOps.WorldRunning();
                     s.AutoRestart = ServerOps.AutoRestartRunning();
-                    if (BotChat.Answering()) s.Pulled = BotChat.Models();
+                    if (ask && BotChat.Answering()) s.Pulled = BotChat.Models();
                 }
                 catch (Exception) { }
                 try
@@ -226,12 +229,13 @@ namespace TelroTia
                         if (!aiRead) { chkSwear.Checked = s.Choice.Swearing; chkSwear.Invalidate(); }
                         aiRead = true;
                         AiButtons();
+                        AiBoxText();
                         aiBox.Invalidate();
                         pageServer.Invalidate();
                     });
                 }
                 catch (Exception) { }
-            });
+            }) { IsBackground = true }.Start();
         }
 
         void AiButtons()
@@ -318,6 +322,9 @@ namespace TelroTia
             return new[] { s.OldChat ? Lang.T("ai.state.oldchat", s.OldModel) : Lang.T("ai.state.off"), "" };
         }
 
+        // The box's state, also its Text for Describe.
+        void AiBoxText() { aiBox.Text = ai.Other != null ? Lang.T("ai.box.other") : ai.Choice.On ? Lang.T("ai.box.on", ai.Choice.Model) : Lang.T("ai.box.off"); }
+
         void PaintAiBox(Graphics g)
         {
             Zoom.Begin(g);
@@ -327,11 +334,10 @@ namespace TelroTia
             using (SolidBrush br = new SolidBrush(Skin.PanelSmall))
             using (Pen pen = new Pen(Skin.Mix(Skin.PanelSmall, Skin.Gold, 0.35f)))
             { g.FillPath(br, p); g.DrawPath(pen, p); }
-            string state = ai.Other != null ? Lang.T("ai.box.other") : ai.Choice.On ? Lang.T("ai.box.on", ai.Choice.Model) : Lang.T("ai.box.off");
             using (Font head = Art.Head(10.5f), f = Art.Ui(9.5f))
             {
                 Skin.Text(g, Lang.T("ai.box"), head, Skin.Gold, 16f, 6f);
-                Skin.Text(g, state, f, ai.Choice.On || ai.Other != null ? Skin.OkColor : Skin.Txt2, 16f, 29f);
+                Skin.Text(g, aiBox.Text, f, ai.Choice.On || ai.Other != null ? Skin.OkColor : Skin.Txt2, 16f, 29f);
             }
         }
 
