@@ -47,8 +47,9 @@ namespace TelroTia
             bool restart;
             using (HostForm f = new HostForm(Root)) { f.ShowDialog(this); restart = f.RestartWanted; }
             ShowHostState();
-            // This launcher does not restart the server, so the restart the form asks for is said.
-            if (restart) MessageBox.Show(this, Lang.T("ai.done.next.restart"), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            // The restart the form asks for: through the restart script where one is set, else said.
+            if (restart && DevOverrides.RestartScript(Root) != null) RestartServer();
+            else if (restart) MessageBox.Show(this, Lang.T("ai.done.next.restart"), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information);
         }
 
         // The friend's server from the code joins the list (or updates the same one), saved and picked.
