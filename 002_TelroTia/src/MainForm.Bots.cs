@@ -297,7 +297,6 @@ namespace TelroTia
                     bool up = ServerOps.WorldRunning();
                     aiNote += " " + Lang.T(up ? "ai.done.next.restart" : "ai.done.next");
                     aiNoteColor = Skin.OkColor;
-                    AiLook();
                     if (up && MessageBox.Show(this, Lang.T("ai.ask.restart"), Lang.T("app"), MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
                         RestartServer();
                 }
@@ -330,10 +329,7 @@ namespace TelroTia
             Zoom.Begin(g);
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
-            using (GraphicsPath p = Skin.Round(new Rectangle(0, 0, 264, 54), 8))
-            using (SolidBrush br = new SolidBrush(Skin.PanelSmall))
-            using (Pen pen = new Pen(Skin.Mix(Skin.PanelSmall, Skin.Gold, 0.35f)))
-            { g.FillPath(br, p); g.DrawPath(pen, p); }
+            PaintPanel(g, new Rectangle(0, 0, 264, 54));
             using (Font head = Art.Head(10.5f), f = Art.Ui(9.5f))
             {
                 Skin.Text(g, Lang.T("ai.box"), head, Skin.Gold, 16f, 6f);

@@ -423,11 +423,7 @@ namespace TelroTia
             g.SmoothingMode = SmoothingMode.AntiAlias;
             g.TextRenderingHint = System.Drawing.Text.TextRenderingHint.AntiAliasGridFit;
             using (Font t = Art.Head(13f)) Skin.Text(g, Lang.T("app").ToUpperInvariant(), t, Skin.Gold, 24f, 16f);
-            Rectangle box = new Rectangle(552, 136, 264, 200);
-            using (GraphicsPath p = Skin.Round(box, 8))
-            using (SolidBrush br = new SolidBrush(Skin.PanelSmall))
-            using (Pen pen = new Pen(Skin.Mix(Skin.PanelSmall, Skin.Gold, 0.35f)))
-            { g.FillPath(br, p); g.DrawPath(pen, p); }
+            PaintPanel(g, new Rectangle(552, 136, 264, 200));
             using (Font head = Art.Head(10.5f), f = Art.Ui(10f), small = Art.Ui(9f))
             {
                 Skin.Text(g, Lang.T("status.title"), head, Skin.Gold, 568f, 146f);
@@ -439,6 +435,15 @@ namespace TelroTia
                 if (moved != null)
                     Skin.Text(g, Lang.T("moved.status", moved), small, Skin.WarnColor, new RectangleF(552f, 344f, 264f, 60f), null);
             }
+        }
+
+        // A small dark panel with a gold-tinted rim, as the status box and the AI BOTS box.
+        static void PaintPanel(Graphics g, Rectangle box)
+        {
+            using (GraphicsPath p = Skin.Round(box, 8))
+            using (SolidBrush br = new SolidBrush(Skin.PanelSmall))
+            using (Pen pen = new Pen(Skin.Mix(Skin.PanelSmall, Skin.Gold, 0.35f)))
+            { g.FillPath(br, p); g.DrawPath(pen, p); }
         }
 
         // The title strip drags the window.
