@@ -34,15 +34,8 @@ namespace DalbeVan.Tests
             File.WriteAllText(Path.Combine(dir, "README-70938.txt"), "old");
             File.WriteAllText(Path.Combine(dir, "README-70938.txt.bak-20000101-000000"), "older");
             int code = Run(out output, "--auto", "\"" + dir + "\"", "--no-run");
-            Payload.AssertWritten(dir);
-            if (Payload.FirstMissing != null)
-            {
-                // Until 003 and 002 build their .exe the run stops at the first file it lacks.
-                Assert.Equal(1, code);
-                Assert.Contains("内嵌资源缺失：" + Payload.FirstMissing, output);
-                return;
-            }
             Assert.Equal(0, code);
+            Payload.AssertWritten(dir);
             string bak = Assert.Single(Directory.GetFiles(dir, "README-70938.txt.bak-*"));
             Assert.Equal("old", File.ReadAllText(bak));
         }

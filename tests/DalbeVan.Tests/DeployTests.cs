@@ -15,12 +15,6 @@ namespace DalbeVan.Tests
             return lv.Items.Cast<ListViewItem>().Select(i => new[] { i.Text, i.SubItems[1].Text, i.SubItems[2].Text }).ToArray();
         }
 
-        static string Size(string name)
-        {
-            byte[] b = Payload.Bytes(name);
-            return b == null ? "缺失" : b.LongLength.ToString("N0");
-        }
-
         [Fact]
         public void WindowListsTheEightWithSizeAndState()
         {
@@ -29,11 +23,9 @@ namespace DalbeVan.Tests
                 Assert.Equal(Payload.Names, Rows().Select(r => r[0]));
                 foreach (var r in Rows())
                 {
-                    Assert.Equal(Size(r[0]), r[1]);
-                    Assert.Equal(r[1] == "缺失" ? "内嵌资源缺失" : "新增", r[2]);
+                    Assert.Equal(Payload.Bytes(r[0]).LongLength.ToString("N0"), r[1]);
+                    Assert.Equal("新增", r[2]);
                 }
-                foreach (string data in new[] { "ClientSetup.cmd", "ClientSetup.ps1", "forever_root_ca.crt", "README-70938.txt" })
-                    Assert.NotNull(Payload.Bytes(data));
             }
         }
 
@@ -60,12 +52,9 @@ namespace DalbeVan.Tests
             foreach (string name in Payload.Names) File.WriteAllText(Path.Combine(dir, name), "old " + name);
             var log = new List<string>();
             Action<string> add = log.Add;
-            if (Payload.FirstMissing == null)
-                Assert.Equal(8, Payload.Call("WritePayload", dir, "20300101-000000", add));
-            else
-                Assert.Contains(Payload.FirstMissing, Assert.Throws<InvalidOperationException>(() => Payload.Call("WritePayload", dir, "20300101-000000", add)).Message);
+            Assert.Equal(8, Payload.Call("WritePayload", dir, "20300101-000000", add));
             Payload.AssertWritten(dir);
-            foreach (string name in Payload.Names.TakeWhile(n => n != Payload.FirstMissing))
+            foreach (string name in Payload.Names)
                 Assert.Equal("old " + name, File.ReadAllText(Path.Combine(dir, name + ".bak-20300101-000000")));
 
             Payload.Call("StartClientSetup", dir, add);

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Linq;
 using System.Reflection;
 using Xunit;
 
@@ -34,9 +33,6 @@ namespace DalbeVan.Tests
             }
         }
 
-        // The first payload file this build does not embed (003 and 002 until they build .exe), else null.
-        internal static string FirstMissing { get { return Names.FirstOrDefault(n => Bytes(n) == null); } }
-
         internal static string NewDir()
         {
             string dir = Path.Combine(Path.GetTempPath(), "dalbevan-" + Guid.NewGuid().ToString("N"));
@@ -44,11 +40,14 @@ namespace DalbeVan.Tests
             return dir;
         }
 
-        // The payload written up to the first missing file, as WritePayload aborts there.
+        // All eight embedded and written byte for byte.
         internal static void AssertWritten(string dir)
         {
-            foreach (string name in Names.TakeWhile(n => n != FirstMissing))
+            foreach (string name in Names)
+            {
+                Assert.NotNull(Bytes(name));
                 Assert.Equal(Bytes(name), File.ReadAllBytes(Path.Combine(dir, name)));
+            }
         }
     }
 }
