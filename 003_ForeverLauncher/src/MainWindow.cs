@@ -64,12 +64,18 @@ namespace ForeverLauncher
             timer.Start();
         }
 
-        /// <summary>按当前配置重建 LocalServer 与日志跟踪（启动时、保存设置后）</summary>
+        /// <summary>按当前配置重建 LocalServer 与日志跟踪（启动时、保存设置后）。
+        /// 有服务器在运行时保留原 LocalServer：它的程序握着本启动器启动的进程，且每次都读当前配置；
+        /// 日志路径没变时保留原 LogTail，不再重读末尾</summary>
         void Rebuild()
         {
-            server = new LocalServer(cfg);
-            tail = cfg.LogDir == "" ? null : new LogTail(Path.Combine(cfg.LogDir, "Server.log"));
-            if (tail != null) Add(new Msg(MsgKind.Info, "main.log", tail.Path));
+            if (server == null || !server.CanStopAll) server = new LocalServer(cfg);
+            string log = cfg.LogDir == "" ? null : Path.Combine(cfg.LogDir, "Server.log");
+            if (log != tail?.Path)
+            {
+                tail = log == null ? null : new LogTail(log);
+                if (tail != null) Add(new Msg(MsgKind.Info, "main.log", tail.Path));
+            }
             Refresh();
         }
 
