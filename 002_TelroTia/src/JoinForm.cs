@@ -91,8 +91,9 @@ namespace TelroTia
                 Invalidate();
                 return;
             }
-            busy = true;
-            // Disables the buttons at once instead of waiting for the next tick.
+            busy = wasBusy = true;
+            // Disables the buttons at once instead of waiting for the next tick, which then sees
+            // only the worker's end.
             Fill();
             new Thread(() =>
             {
