@@ -78,7 +78,8 @@ namespace TelroTia
                     try { if (!cf.HasExited) cf.Kill(); }
                     catch (Exception) { }
                 }
-                TunnelState.Remove(root);
+                // A saved error stays for WaitReady to read; it stops the host and clears the state.
+                if (st.Error.Length == 0) TunnelState.Remove(root);
                 try { File.Delete(stopFile); } catch (Exception) { }
             }
             return 0;
