@@ -190,45 +190,41 @@ public static class Setup {
             if (v == AcceptedBuilds[i] || v.EndsWith("." + AcceptedBuilds[i])) return i;
         return -1;
     }
-    public static int FolderRank(string dir) {
-        // The best build this folder has accepted. .build.info lists several products, so every Version column is looked at.
-        int best = -1;
+    // The Version of each product .build.info lists; empty when it cannot be read.
+    public static List<string> FolderVersions(string dir) {
+        List<string> versions = new List<string>();
         try {
             string[] lines = File.ReadAllLines(Path.Combine(dir, ".build.info"));
-            if (lines.Length < 2) return -1;
             string[] header = lines[0].Split('|');
             int col = -1;
             // The header names each column as Name!Type, so only the part before '!' is compared.
             // The last Version column found is the one used.
             for (int i = 0; i < header.Length; i++) if (header[i].Split('!')[0] == "Version") col = i;
-            if (col < 0) return -1;
+            if (col < 0) return versions;
             for (int l = 1; l < lines.Length; l++) {
                 string[] f = lines[l].Split('|');
-                if (f.Length <= col) continue;
-                int r = BuildRank(f[col].Trim());
-                // The lowest index wins, because earlier entries in AcceptedBuilds rank higher.
-                if (r >= 0 && (best < 0 || r < best)) best = r;
+                if (f.Length > col) versions.Add(f[col].Trim());
             }
         } catch (Exception) { }
+        return versions;
+    }
+    public static int FolderRank(string dir) {
+        // The best build this folder has accepted. .build.info lists several products, so every Version column is looked at.
+        int best = -1;
+        foreach (string version in FolderVersions(dir)) {
+            int r = BuildRank(version);
+            // The lowest index wins, because earlier entries in AcceptedBuilds rank higher.
+            if (r >= 0 && (best < 0 || r < best)) best = r;
+        }
         return best;   // -1 for "does not match"
     }
     // The largest untested build of the realm's patch that this client holds, -1 when there is none.
     public static int FolderUntested(string dir) {
         int best = -1;
-        try {
-            string[] lines = File.ReadAllLines(Path.Combine(dir, ".build.info"));
-            if (lines.Length < 2) return -1;
-            string[] header = lines[0].Split('|');
-            int col = -1;
-            for (int i = 0; i < header.Length; i++) if (header[i].Split('!')[0] == "Version") col = i;
-            if (col < 0) return -1;
-            for (int l = 1; l < lines.Length; l++) {
-                string[] f = lines[l].Split('|');
-                if (f.Length <= col) continue;
-                int build = UntestedCandidate(f[col].Trim());
-                if (build > best) best = build;
-            }
-        } catch (Exception) { }
+        foreach (string version in FolderVersions(dir)) {
+            int build = UntestedCandidate(version);
+            if (build > best) best = build;
+        }
         return best;
     }
 

@@ -26,10 +26,10 @@ namespace TelroTia
             root = Setup.FindRoot();
             configDir = Path.Combine(root, "config");
             ShowInTaskbar = true;
-            log = Box(44, 232, 592, 216, true, Zoom.F("Consolas", 9f));
+            log = Box(44, 252, 592, 196, true, Zoom.F("Consolas", 9f));
             log.Multiline = true; log.ScrollBars = ScrollBars.Vertical;
             list = new ListBox();
-            list.SetBounds(44, 232, 592, 160);
+            list.SetBounds(44, 252, 592, 140);
             list.Font = Art.Ui(10f); list.BorderStyle = BorderStyle.FixedSingle;
             list.BackColor = Skin.PanelMid; list.ForeColor = Skin.Txt;
             Controls.Add(list);
@@ -110,20 +110,9 @@ namespace TelroTia
             if (Setup.FolderRank(dir) >= 0) return true;
             int u = Setup.FolderUntested(dir);
             if (u >= 0) return Setup.AskUntested(owner, Path.Combine(root, "config"), dir, u);
-            return MessageBox.Show(owner, Setup.AskOtherBuild(dir, BuildOf(dir), Lang.T(ask)), Lang.T("app"),
+            List<string> versions = Setup.FolderVersions(dir);
+            return MessageBox.Show(owner, Setup.AskOtherBuild(dir, versions.Count > 0 ? versions[0] : null, Lang.T(ask)), Lang.T("app"),
                 MessageBoxButtons.YesNo, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button2) == DialogResult.Yes;
-        }
-
-        // The Version column of the client's .build.info; null when it cannot be read.
-        static string BuildOf(string dir)
-        {
-            try
-            {
-                string[] lines = File.ReadAllLines(Path.Combine(dir, ".build.info"));
-                int col = Array.FindIndex(lines[0].Split('|'), h => h.Split('!')[0] == "Version");
-                return lines[1].Split('|')[col].Trim();
-            }
-            catch (Exception) { return null; }
         }
 
         void Use(string dir, bool picked)
@@ -161,7 +150,8 @@ namespace TelroTia
         {
             Graphics g = e.Graphics;
             Paint0(g, Lang.T("setup.title"));
-            using (Font f = Art.Head(13f)) Skin.Text(g, step, f, Color.White, new RectangleF(44, 198, 592, 26), null);
+            // Two lines: the longest step wraps.
+            using (Font f = Art.Head(13f)) Skin.Text(g, step, f, Color.White, new RectangleF(44, 198, 592, 52), null);
         }
     }
 }
