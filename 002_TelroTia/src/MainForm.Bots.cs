@@ -153,18 +153,28 @@ namespace TelroTia
         }
 
         // A setting the server reads at its start: a running server is restarted through the
-        // restart script, where one is set.
-        void RestartServer()
+        // restart script, with note said, where one is set; else it is said that the setting
+        // waits for the next restart.
+        void RestartServer(string note = null)
         {
             string script = DevOverrides.RestartScript(Root);
-            if (script == null || !ServerOps.WorldRunning()) return;
+            if (!ServerOps.WorldRunning()) return;
+            if (script == null)
+            {
+                MessageBox.Show(this, Lang.T("ai.done.next.restart"), Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+                return;
+            }
             if (!ServerOps.Run(Path.Combine(Root, "repack"), Lang.T("task.restart"), script, null, null, delegate (int code)
                 {
                     try { BeginInvoke((MethodInvoker)delegate { ServerNote(code == 0 ? "task.done" : "task.failed", code == 0 ? Skin.OkColor : Skin.BadColor); }); }
                     catch (Exception) { }
                 }))
                 ServerNote("task.busy", Skin.WarnColor);
-            else ServerNote("task.restart", Skin.Txt2);
+            else
+            {
+                ServerNote("task.restart", Skin.Txt2);
+                if (note != null) MessageBox.Show(this, note, Lang.T("app"), MessageBoxButtons.OK, MessageBoxIcon.Information);
+            }
         }
 
         void ServerNote(string key, Color c) { serverNote = Lang.T(key); serverNoteColor = c; pageServer.Invalidate(); }

@@ -7,20 +7,23 @@ using System.Windows.Forms;
 
 namespace TelroTia
 {
-    // Host for friends and Join a friend on the Server tab, the hosting state under them, and the
-    // game ports forwarded to a selected tunnel server.
+    // Join a friend on the Server tab, Host for friends with the hosting state on the Settings tab,
+    // and the game ports forwarded to a selected tunnel server.
     public partial class MainForm
     {
+        FButton btnJoin, btnHost;
         Label hostState;
 
         partial void FriendPlaces()
         {
-            Mk(pageServer, Lang.T("btn.join"), BtnKind.Small, 312, 88, 200, 34).Click += delegate { JoinFriend(); };
-            Mk(pageServer, Lang.T("btn.host"), BtnKind.Small, 312, 128, 200, 34).Click += delegate { HostFriends(); };
+            btnJoin = Mk(pageServer, Lang.T("btn.join"), BtnKind.Small, 312, 88, 200, 34);
+            btnJoin.Click += delegate { JoinFriend(); };
+            btnHost = Mk(pageSettings, Lang.T("btn.hostset"), BtnKind.Small, 0, 250, 220, 34);
+            btnHost.Click += delegate { HostFriends(); };
             hostState = new Label();
-            hostState.SetBounds(312, 166, 200, 40);
+            hostState.SetBounds(232, 250, 280, 40);
             hostState.Font = Art.Ui(9f); hostState.BackColor = Color.Transparent;
-            pageServer.Controls.Add(hostState);
+            pageSettings.Controls.Add(hostState);
             ShowHostState();
             list.SelectedIndexChanged += delegate { if (Visible) ReachTunnel(Selected); };
             Shown += delegate

@@ -10,8 +10,8 @@ using System.Windows.Forms;
 
 namespace TelroTia
 {
-    // Issue 8's places: the game folder, language, look and untested builds on the Settings tab,
-    // and PLAY NOW under the realm status.
+    // The game folder, language, look and untested builds on the Settings tab, and PLAY NOW under
+    // the realm status.
     public partial class MainForm
     {
         static readonly string[] Langs = { "en", "ru" }, Looks = { "ember", "slate" };
@@ -24,8 +24,8 @@ namespace TelroTia
         // The game this launcher started, with LoginNote over it.
         Process game;
 
-        // Issue 6 (FriendPlaces): reaches a tunnel server through TunnelJoin before the game
-        // starts, and clears go (having said why) when it can't.
+        // Reaches a tunnel server through TunnelJoin before the game starts (MainForm.Friends.cs),
+        // and clears go (having said why) when it can't.
         partial void TunnelPlay(Server s, ref bool go);
 
         partial void GamePlaces()
@@ -35,7 +35,10 @@ namespace TelroTia
             btnBrowse = Mk(pageSettings, Lang.T("btn.browse"), BtnKind.Small, 368, 30, 144, 34);
             btnBrowse.Click += delegate { Browse(); };
             btnUntested = Mk(pageSettings, Lang.T("btn.untested"), BtnKind.Small, 0, 88, 220, 34);
-            btnUntested.Click += delegate { using (UntestedForm f = new UntestedForm(Root)) f.ShowDialog(this); };
+            btnUntested.Click += delegate
+            {
+                using (UntestedForm f = new UntestedForm(Root)) { f.ShowDialog(this); if (f.Changed) RestartServer(); }
+            };
             for (int i = 0; i < 2; i++)
             {
                 string code = Langs[i], name = Looks[i];
@@ -111,8 +114,7 @@ namespace TelroTia
             if (dir == null) { Say(Setup.InstallHint); return; }
             bool other = Setup.FolderRank(dir) < 0;
             if (!SetupForm.CheckFolder(this, Root, dir)) return;
-            // An untested build just let in counts from now on.
-            if (other) Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
+            LetIn(dir, other);
             Setup.SaveClient(configDir, dir, true);
             gameDir = dir;
             PlayState();
@@ -129,6 +131,17 @@ namespace TelroTia
             btnBrowse.Text = Lang.T("btn.browse");
             btnUntested.Text = Lang.T("btn.untested");
             for (int i = 0; i < 2; i++) btnLook[i].Text = Lang.T("look." + Looks[i]);
+            btnJoin.Text = Lang.T("btn.join");
+            btnHost.Text = Lang.T("btn.hostset");
+            ShowHostState();
+            btnBots.Text = Lang.T("btn.settingsfile");
+            btnAutoRestart.Text = Lang.T("btn.autorestart");
+            for (int i = 0; i < aiPick.Length; i++) aiPick[i].Text = Lang.T("ai.tier." + aiTiers[i].Key);
+            btnAiOff.Text = Lang.T("ai.off");
+            btnAiRemove.Text = Lang.T("ai.remove");
+            chkSwear.Text = Lang.T("ai.swear");
+            AiButtons();
+            AiBoxText();
             Marks();
         }
 
@@ -180,7 +193,7 @@ namespace TelroTia
             if (block != null) { Say(Lang.T(block)); return; }
             bool other = Setup.FolderRank(dir) < 0;
             if (!SetupForm.CheckFolder(this, Root, dir, "build.ask.play")) return;
-            if (other) Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
+            if (LetIn(dir, other)) return;
             Server s = Selected;
             if (s != null)
             {
@@ -194,7 +207,21 @@ namespace TelroTia
             StartGame(dir);
         }
 
-        // The game (_forever_\Wow.exe, else _classic_beta_\WowB.exe) with LoginNote over it.
+        // After the build check let another build in (other): it counts from now on, and where it
+        // is an untested build and this PC's server runs, the server is restarted so it lets the
+        // build in; true then.
+        bool LetIn(string dir, bool other)
+        {
+            if (!other) return false;
+            int untested = Setup.FolderUntested(dir);
+            Setup.LoadAcceptedBuilds(Path.Combine(Root, "repack"));
+            if (untested < 0 || !ServerOps.WorldRunning()) return false;
+            RestartServer(Lang.T("untested.restarting", untested));
+            return true;
+        }
+
+        // The game (_forever_\Wow.exe, else _classic_beta_\WowB.exe) with LoginNote over it, which
+        // warns of an untested build.
         void StartGame(string dir)
         {
             string exe = Path.Combine(Path.Combine(dir, "_forever_"), "Wow.exe");
@@ -204,7 +231,9 @@ namespace TelroTia
             try { game = Process.Start(new ProcessStartInfo(exe) { WorkingDirectory = Path.GetDirectoryName(exe), UseShellExecute = false }); }
             catch (Exception ex) { Say(ex.Message); return; }
             LoginNote note = new LoginNote(game);
-            note.Say(Lang.T("note.login"), Skin.Gold);
+            int untested = Setup.FolderUntested(dir);
+            if (untested >= 0) note.Say(Lang.T("untested.playing", untested), Skin.WarnColor);
+            else note.Say(Lang.T("note.login"), Skin.Gold);
             note.Wanted = true;
             PlayState();
         }

@@ -44,8 +44,9 @@ namespace TelroTia
         volatile bool probing;
         DateTime selectedAt = DateTime.UtcNow;
 
-        // Issue 6: Host for friends, Join a friend. Issue 7: Bots / settings, AI bots,
-        // auto-restart. Issue 8: game folder, language, look, untested builds, PLAY NOW.
+        // Join a friend and Host for friends (MainForm.Friends.cs); Bots / settings, AI bots and
+        // auto-restart (MainForm.Bots.cs); game folder, language, look, untested builds and PLAY
+        // NOW (MainForm.Game.cs).
         partial void FriendPlaces();
         partial void BotPlaces();
         partial void GamePlaces();
