@@ -5,8 +5,6 @@
 // The TLS certificate (for *.trycloudflare.com, from a test CA the run trusts) is the PKCS#12 file
 // that CLOUDFLARED_STANDIN_PFX names.
 using System;
-using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Security;
@@ -21,8 +19,8 @@ namespace CloudflaredStandIn
 {
     static class Program
     {
-        const string HostsFile = "/etc/hosts";
-        static readonly string Mark = "# cloudflared-standin " + Process.GetCurrentProcess().Id;
+        // The tag of its line in /etc/hosts (StubHosts).
+        const string Tag = "cloudflared-standin";
 
         static int Main(string[] args)
         {
@@ -45,8 +43,8 @@ namespace CloudflaredStandIn
             using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) rng.GetBytes(r);
             string label = "standin-" + BitConverter.ToString(r).Replace("-", "").ToLowerInvariant();
             Log("INF Requesting new quick Tunnel on trycloudflare.com...");
-            Hosts("127.0.0.1 " + label + ".trycloudflare.com " + Mark);
-            AppDomain.CurrentDomain.ProcessExit += delegate { Hosts(null); };
+            StubHosts.Set(Tag, "127.0.0.1 " + label + ".trycloudflare.com");
+            AppDomain.CurrentDomain.ProcessExit += delegate { StubHosts.Set(Tag, null); };
             new Thread(WatchParent) { IsBackground = true }.Start();
             Log("INF Your quick Tunnel has been created! Visit it at: https://" + label + ".trycloudflare.com");
             Log("INF Registered tunnel connection connIndex=0 location=this-machine protocol=tcp");
@@ -92,19 +90,6 @@ namespace CloudflaredStandIn
             }
             catch (Exception) { }
             try { to.Close(); } catch (Exception) { }
-        }
-
-        // Drops this run's line and those of stand-ins no longer running, then adds line.
-        static void Hosts(string line)
-        {
-            List<string> keep = new List<string>();
-            foreach (string l in File.ReadAllLines(HostsFile))
-            {
-                Match m = Regex.Match(l, @"# cloudflared-standin (\d+)$");
-                if (!m.Success || (!l.EndsWith(Mark) && Directory.Exists("/proc/" + m.Groups[1].Value))) keep.Add(l);
-            }
-            if (line != null) keep.Add(line);
-            File.WriteAllLines(HostsFile, keep.ToArray());
         }
 
         // The launcher kills cloudflared by pid; under Mono it may miss it, so the stand-in also

@@ -1,5 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
 using TelroTia;
 using Xunit;
 
@@ -25,6 +29,32 @@ namespace TelroTia.Tests
         }
 
         protected static string[] Lines(string path) { return File.ReadAllLines(path); }
+
+        // Runs the form; each open message box is answered Yes and its text kept, and every 200 ms
+        // step is asked whether the work is done, which closes the form (a minute at most). Two
+        // timers, as Mono fires no timer again while its own Tick runs. The texts, in order.
+        protected static List<string> Drive(Form form, Func<bool> step)
+        {
+            List<string> said = new List<string>();
+            FieldInfo text = typeof(MessageBox).GetNestedType("MessageBoxForm", BindingFlags.NonPublic)
+                .GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+            DateTime until = DateTime.UtcNow.AddMinutes(1);
+            Timer answer = new Timer { Interval = 200 }, steps = new Timer { Interval = 200 };
+            answer.Tick += delegate
+            {
+                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
+                    if (f.GetType().Name == "MessageBoxForm" && f.DialogResult == DialogResult.None)
+                    {
+                        said.Add((string)text.GetValue(f));
+                        f.DialogResult = DialogResult.Yes;
+                    }
+            };
+            steps.Tick += delegate { if (step() || DateTime.UtcNow > until) { steps.Stop(); form.Close(); } };
+            answer.Start(); steps.Start();
+            Application.Run(form);
+            answer.Dispose(); steps.Dispose();
+            return said;
+        }
 
         public void Dispose() { try { Directory.Delete(root, true); } catch (Exception) { } }
     }

@@ -1,9 +1,9 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Collections.Generic;
 using System.Reflection;
 using System.Windows.Forms;
 using Xunit;
@@ -13,7 +13,7 @@ namespace TelroTia.Tests
     // Host for friends (T7) and Join a friend (T8), their windows run here as the launcher opens
     // them, with the run's realm certificates and its login port on 1119.
     [Collection("tunnel")]
-    public class FriendsTests : ConfRoot
+    public class FriendsTests : LaunchRoot
     {
         readonly TunnelFixture fx;
         public FriendsTests(TunnelFixture fx) { this.fx = fx; }
@@ -26,24 +26,6 @@ namespace TelroTia.Tests
         static T Field<T>(object o, string name)
         {
             return (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(o);
-        }
-
-        // Runs the form; each open message box is answered Yes, and every 200 ms step is asked
-        // whether the work is done, which closes the form (a minute at most). Two timers, as
-        // Mono fires no timer again while its own Tick runs.
-        static void Drive(Form form, Func<bool> step)
-        {
-            Stopwatch w = Stopwatch.StartNew();
-            Timer answer = new Timer { Interval = 200 }, steps = new Timer { Interval = 200 };
-            answer.Tick += delegate
-            {
-                foreach (Form f in Application.OpenForms.Cast<Form>().ToArray())
-                    if (f.GetType().Name == "MessageBoxForm") f.DialogResult = DialogResult.Yes;
-            };
-            steps.Tick += delegate { if (step() || w.Elapsed > TimeSpan.FromMinutes(1)) { steps.Stop(); form.Close(); } };
-            answer.Start(); steps.Start();
-            Application.Run(form);
-            answer.Dispose(); steps.Dispose();
         }
 
         [Fact]
@@ -79,45 +61,64 @@ namespace TelroTia.Tests
         }
 
         [Fact]
-        public void JoinAFriendOnTheFirstStartAddsTheServerSavesAndPicksIt()
+        public void JoinAFriendOnTheFirstStartTrustsTheRealmAddsTheServerSavesAndPicksIt()
         {
-            TcpListener rest = new TcpListener(IPAddress.Loopback, 8081), world = new TcpListener(IPAddress.Loopback, 8085);
-            rest.Start(); world.Start();
-            string sha = FriendCert.Sha256Hex(fx.RealmCa), cer = Path.Combine(fx.Dir, "join.cer");
-            // What the elevated --trust-ca does; here the launcher is not the program that runs.
-            File.WriteAllBytes(cer, fx.RealmCa);
-            FriendCert.TrustElevated(cer, sha);
+            string sha = FriendCert.Sha256Hex(fx.RealmCa);
             string code = new JoinCode { Address = "127.0.0.1", CaHash = JoinCode.Sub(JoinCode.Sha256(fx.RealmCa), 0, 16), Name = "Ann's realm" }.Encode();
-            string said = null;
-            MainForm m = new MainForm();
             try
             {
-                m.FirstMode = "join";
-                JoinForm join = null;
-                Drive(m, delegate
-                {
-                    JoinForm open = Application.OpenForms.OfType<JoinForm>().FirstOrDefault();
-                    if (open != null && join == null)
-                    {
-                        join = open;
-                        Field<TextBox>(join, "txtCode").Text = code;
-                        Call(join, "Join");
-                    }
-                    else if (open != null && join.Result != null && !Field<bool>(join, "busy")) join.Close();
-                    else if (open == null && join != null) said = m.Describe();
-                    return said != null;
-                });
-                Assert.True(said != null, "no join");
-                Assert.Contains("> Ann's realm", said);
-                Assert.Contains(Lang.T("info.address") + ": 127.0.0.1", said);
-                Assert.Contains("\"CaSha256\":\"" + sha + "\"", File.ReadAllText(Path.Combine(m.Root, "config", "launcher-servers.json")));
+                Step("FriendsTests.JoinOnTheFirstStart", code, sha);
+                Assert.True(FriendCert.Trusted(sha));
+                Assert.Contains("\"CaSha256\":\"" + sha + "\"", File.ReadAllText(Path.Combine(root, "config", "launcher-servers.json")));
             }
-            finally
+            finally { FriendCert.UntrustElevated(sha); }
+        }
+
+        // In the launcher as a program: the first start that chose to join opens Join a friend, the
+        // code is joined, its trust question answered Yes, and the window shows the server picked.
+        static void JoinOnTheFirstStart(string code, string sha)
+        {
+            string said = null;
+            MainForm m = new MainForm();
+            m.FirstMode = "join";
+            JoinForm join = null;
+            List<string> asked = Drive(m, delegate
             {
-                rest.Stop(); world.Stop();
-                FriendCert.UntrustElevated(sha);
-                m.Dispose();
-                try { Directory.Delete(Path.Combine(m.Root, "config"), true); } catch (Exception) { }
+                JoinForm open = Application.OpenForms.OfType<JoinForm>().FirstOrDefault();
+                if (open != null && join == null)
+                {
+                    join = open;
+                    Field<TextBox>(join, "txtCode").Text = code;
+                    Call(join, "Join");
+                }
+                else if (open != null && join.Result != null && !Field<bool>(join, "busy")) join.Close();
+                else if (open == null && join != null) said = m.Describe();
+                return said != null;
+            });
+            Assert.True(said != null, "no join: " + string.Join(" | ", asked));
+            Assert.Equal(new[] { Lang.T("join.ask.trust", "Ann's realm", JoinCode.Colons(sha.Substring(0, 32))) }, asked);
+            Assert.Contains("> Ann's realm", said);
+            Assert.Contains(Lang.T("info.address") + ": 127.0.0.1", said);
+        }
+
+        [Fact]
+        public void JoinThatGetsNoAnswerSaysSoAndFreesItsButtons()
+        {
+            // Nothing listens on 127.0.0.3, so the join's worker ends at once.
+            string code = new JoinCode { Address = "127.0.0.3", CaHash = JoinCode.Sub(JoinCode.Sha256(new byte[1]), 0, 16), Name = "Ann's realm" }.Encode();
+            bool free = false;
+            int steps = 0;
+            using (JoinForm join = new JoinForm(root, new List<Server>()))
+            {
+                Drive(join, delegate
+                {
+                    if (steps++ == 0) { Field<TextBox>(join, "txtCode").Text = code; Call(join, "Join"); }
+                    if (steps < 4 || Field<bool>(join, "busy")) return false;
+                    free = Field<FButton>(join, "btnJoin").Enabled && Field<FButton>(join, "btnDone").Enabled;
+                    return true;
+                });
+                Assert.True(free);
+                Assert.Equal(Lang.T("join.err.noanswer", "Ann's realm", "127.0.0.3"), Field<string>(join, "error"));
             }
         }
     }

@@ -8,28 +8,39 @@ using Xunit;
 
 namespace TelroTia.Tests
 {
-    // The launcher's start (Program.Main) run as a program: a copy of QuadeVelLauncher.exe in a
-    // package root of its own, under Mono with MONO_IOMAP=all as the README starts it.
+    // The launcher's start (Program.Main) run as a program: a copy of QuadeVelLauncher.exe (or of
+    // the launcher driver, tests/LauncherDriver) in a package root of its own, under Mono with
+    // MONO_IOMAP=all as the README starts it.
     public abstract class LaunchRoot : ConfRoot
     {
         // Starts the copy in root, working in dir; the process, to wait for or stop.
-        protected static Process Start(string root, string dir, string args)
+        protected static Process Start(string root, string dir, string args, string program = "QuadeVelLauncher.exe")
         {
-            string exe = Path.Combine(root, "QuadeVelLauncher.exe");
+            string exe = Path.Combine(root, program);
             Directory.CreateDirectory(root);
-            if (!File.Exists(exe)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "QuadeVelLauncher.exe"), exe);
+            if (!File.Exists(exe)) File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, program), exe);
             ProcessStartInfo si = new ProcessStartInfo("mono", "\"" + exe + "\" " + args) { UseShellExecute = false, WorkingDirectory = dir };
             si.EnvironmentVariables["MONO_IOMAP"] = "all";
+            si.EnvironmentVariables["LAUNCHER_TESTS_DIR"] = AppDomain.CurrentDomain.BaseDirectory;
             return Process.Start(si);
         }
 
-        protected static int Run(string root, string dir, string args)
+        protected static int Run(string root, string dir, string args, string program = "QuadeVelLauncher.exe")
         {
-            using (Process p = Start(root, dir, args))
+            using (Process p = Start(root, dir, args, program))
             {
-                if (!p.WaitForExit(60000)) { p.Kill(); throw new TimeoutException(args); }
+                if (!p.WaitForExit(120000)) { p.Kill(); throw new TimeoutException(args); }
                 return p.ExitCode;
             }
+        }
+
+        // Runs a static step of these tests in the launcher as a program, this test's root being
+        // its package root and working folder; it fails as the step failed.
+        protected void Step(string step, params string[] args)
+        {
+            int code = Run(root, root, "--step " + step + " " + string.Join(" ", args), "LauncherDriver.exe");
+            string failed = Path.Combine(root, "step-failed.txt");
+            Assert.True(code == 0, File.Exists(failed) ? File.ReadAllText(failed) : step + " ended with " + code);
         }
     }
 
@@ -83,6 +94,18 @@ namespace TelroTia.Tests
         }
 
         [Fact]
+        public void TunnelHostThatCannotStartCloudflaredLeavesItsErrorForWaitReady()
+        {
+            // No cloudflared in the package: the host saves why it could not start it, and ends.
+            using (Process host = Start(root, root, "--tunnel-host"))
+                Assert.True(host.WaitForExit(60000));
+            TunnelState kept = TunnelState.Load(root);
+            Assert.NotEqual("", kept.Error);
+            Assert.Equal(kept.Error, Assert.ThrowsAny<Exception>(() => TunnelHost.WaitReady(root, 1)).Message);
+            Assert.Null(TunnelState.Load(root));
+        }
+
+        [Fact]
         public void ServerListShowsWhetherTheSelectedServerAnswers()
         {
             TcpListener login = new TcpListener(IPAddress.Loopback, 0), world = new TcpListener(IPAddress.Loopback, 0), gone = new TcpListener(IPAddress.Loopback, 0);
@@ -125,6 +148,8 @@ namespace TelroTia.Tests
             Directory.CreateDirectory(root);
             File.WriteAllBytes(file, fx.Der("free"));
             string sha = FriendCert.Sha256Hex(fx.Der("free"));
+            Assert.Equal(2, Run(root, root, "--trust-ca \"" + file + "\" " + FriendCert.Sha256Hex(new byte[1])));
+            Assert.False(FriendCert.Trusted(sha));
             Assert.Equal(0, Run(root, root, "--trust-ca \"" + file + "\" " + sha));
             Assert.True(FriendCert.Trusted(sha));
             Assert.Equal(0, Run(root, root, "--untrust-ca " + sha));

@@ -1,10 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Net;
-using System.Net.Security;
-using System.Net.Sockets;
-using System.Security.Authentication;
 using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using Xunit;
@@ -16,10 +12,10 @@ namespace TelroTia.Tests
     public class TunnelCollection : ICollectionFixture<TunnelFixture> { }
 
     // The run's setup for the tunnel and certificate tests, made with the openssl CLI: a test CA
-    // that Mono's TLS trusts (it reads /usr/share/.mono/new-certs/Trust), the cloudflared
-    // stand-in's certificate from it (CLOUDFLARED_STANDIN_PFX), a package root whose certs\ hold a
-    // realm CA limited to actual.battle.net, and a TLS login port on 1119 serving that realm's
-    // chain, standing where the shared login server stand-in will.
+    // that Mono's TLS trusts (it reads /usr/share/.mono/new-certs/Trust), the certificate of the
+    // cloudflared and tunnelweb stand-ins from it (CLOUDFLARED_STANDIN_PFX), a package root whose
+    // certs\ hold a realm CA limited to actual.battle.net, and the game's servers of that root: the
+    // bnetserver stand-in on 1119 serving the realm's chain (and 8081), the worldserver one on 8085.
     public class TunnelFixture : IDisposable
     {
         public readonly string Dir = Path.Combine(Path.GetTempPath(), "telrotia-" + Guid.NewGuid().ToString("N"));
@@ -27,7 +23,7 @@ namespace TelroTia.Tests
         public readonly string StandIn;
         public readonly byte[] RealmCa;
         readonly string trustFile;
-        readonly TlsServer login;
+        readonly Process login, world;
 
         public TunnelFixture()
         {
@@ -55,11 +51,25 @@ namespace TelroTia.Tests
             // Copied beside the tests (Directory.Build.targets).
             StandIn = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "cloudflared.exe");
 
-            login = new TlsServer(1119, Pfx("server"), delegate (Stream s) { s.Read(new byte[1], 0, 1); });
+            string server = Path.Combine(Root, "server"), bin = AppDomain.CurrentDomain.BaseDirectory;
+            Directory.CreateDirectory(server);
+            foreach (string f in new[] { "bnetserver.exe", "BouncyCastle.Cryptography.dll", "worldserver.exe" })
+                File.Copy(Path.Combine(bin, f), Path.Combine(server, f));
+            File.WriteAllText(Path.Combine(server, "bnetserver.conf"),
+                "BindIP = \"127.0.0.1\"\nCertificatesFile = \"../certs/chain.pem\"\nPrivateKeyFile = \"../certs/server.key\"\n");
+            File.WriteAllText(Path.Combine(server, "worldserver.conf"), "BindIP = \"127.0.0.1\"\n");
+            login = Server(server, "bnetserver.exe");
+            world = Server(server, "worldserver.exe");
+            for (int i = 0; i < 120 && !(NetInfo.Answers("127.0.0.1", 1119, 500) && NetInfo.Answers("127.0.0.1", 8085, 500)); i++) Thread.Sleep(250);
+        }
+
+        // A stand-in started in the server folder, its console input kept open.
+        static Process Server(string dir, string exe)
+        {
+            return Process.Start(new ProcessStartInfo("mono", exe) { UseShellExecute = false, RedirectStandardInput = true, WorkingDirectory = dir });
         }
 
         public byte[] Der(string name) { return new X509Certificate2(Path.Combine(Dir, name + ".pem")).RawData; }
-        public string Pfx(string name) { return Path.Combine(Dir, name + ".pfx"); }
 
         string OpenSsl(string args)
         {
@@ -96,47 +106,10 @@ namespace TelroTia.Tests
 
         public void Dispose()
         {
-            login.Dispose();
+            foreach (Process p in new[] { login, world }) { p.Kill(); p.WaitForExit(); }
             File.Delete(trustFile);
             Environment.SetEnvironmentVariable("CLOUDFLARED_STANDIN_PFX", null);
             try { Directory.Delete(Dir, true); } catch (Exception) { }
         }
-    }
-
-    // A TLS server on 127.0.0.1 that hands each connection, once its handshake is done, to serve.
-    public sealed class TlsServer : IDisposable
-    {
-        readonly TcpListener listener;
-
-        public TlsServer(int port, string pfx, Action<Stream> serve)
-        {
-            X509Certificate2 cert = new X509Certificate2(pfx, "");
-            listener = new TcpListener(IPAddress.Loopback, port);
-            listener.Server.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, true);
-            listener.Start();
-            new Thread(delegate ()
-            {
-                while (true)
-                {
-                    TcpClient c;
-                    try { c = listener.AcceptTcpClient(); } catch (Exception) { return; }
-                    new Thread(delegate ()
-                    {
-                        try
-                        {
-                            using (SslStream s = new SslStream(c.GetStream()))
-                            {
-                                s.AuthenticateAsServer(cert, false, SslProtocols.Tls12, false);
-                                serve(s);
-                            }
-                        }
-                        catch (Exception) { }
-                        c.Close();
-                    }) { IsBackground = true }.Start();
-                }
-            }) { IsBackground = true }.Start();
-        }
-
-        public void Dispose() { listener.Stop(); }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -45,8 +44,7 @@ namespace TelroTia.Tests
                     List<byte[]> chain;
                     using (WsStream ws = ep.Connect(token, 1119, 10000))
                         chain = FriendCert.FetchChain(ws, "trinity.actual.battle.net");
-                    string portal;
-                    Assert.Equal(fx.RealmCa, FriendCert.PickCa(chain, JoinCode.Sha256(fx.RealmCa), out portal));
+                    Assert.Equal(fx.RealmCa, chain[chain.Count - 1]);
 
                     // Another token, or a port that is not a game port, is refused.
                     Assert.Throws<IOException>(() => ep.Ping("0123456789abcdef0123", 8000, out ms));
@@ -66,34 +64,27 @@ namespace TelroTia.Tests
         [Fact]
         public void EnsureDownloadsTheTunnelProgramWithProgress()
         {
-            byte[] program = File.ReadAllBytes(fx.StandIn);
-            // This machine plays Cloudflare's and GitHub's servers: a hosts line and TLS on 443.
-            string mark = " # telrotia-tests";
-            File.AppendAllText("/etc/hosts", "127.0.0.1 api.trycloudflare.com github.com" + mark + "\n");
-            TlsServer web = new TlsServer(443, fx.Pfx("tls"), delegate (Stream s)
+            // The stand-in for api.trycloudflare.com and GitHub, whose download is the cloudflared stand-in.
+            ProcessStartInfo si = new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "tunnelweb.exe"))
+            { UseShellExecute = false, RedirectStandardOutput = true };
+            using (Process web = Process.Start(si))
             {
-                StreamReader r = new StreamReader(s, Encoding.ASCII);
-                string first = r.ReadLine(), l;
-                while (!string.IsNullOrEmpty(l = r.ReadLine())) { }
-                bool known = first == "GET /cloudflare/cloudflared/releases/latest/download/cloudflared-windows-amd64.exe HTTP/1.1";
-                byte[] body = known ? program : new byte[0];
-                byte[] head = Encoding.ASCII.GetBytes("HTTP/1.1 " + (known ? "200 OK" : "404 Not Found") + "\r\nContent-Length: " + body.Length + "\r\nConnection: close\r\n\r\n");
-                s.Write(head, 0, head.Length);
-                s.Write(body, 0, body.Length);
-            });
-            try
-            {
-                Assert.True(Cloudflared.Reachable());
-                List<int> shown = new List<int>();
-                Cloudflared.Ensure(fx.Root, shown.Add);
-                Assert.True(Cloudflared.Ready(fx.Root));
-                Assert.Equal(program, File.ReadAllBytes(Cloudflared.Exe(fx.Root)));
-                Assert.Equal(100, shown[shown.Count - 1]);
-            }
-            finally
-            {
-                web.Dispose();
-                TunnelFixture.DropHostsLines(mark);
+                try
+                {
+                    Assert.StartsWith("serving", web.StandardOutput.ReadLine());
+                    Assert.True(Cloudflared.Reachable());
+                    List<int> shown = new List<int>();
+                    Cloudflared.Ensure(fx.Root, shown.Add);
+                    Assert.True(Cloudflared.Ready(fx.Root));
+                    Assert.Equal(File.ReadAllBytes(fx.StandIn), File.ReadAllBytes(Cloudflared.Exe(fx.Root)));
+                    Assert.Equal(100, shown[shown.Count - 1]);
+                }
+                finally
+                {
+                    web.Kill();
+                    web.WaitForExit();
+                    TunnelFixture.DropHostsLines("# tunnelweb-standin " + web.Id);
+                }
             }
         }
     }
