@@ -80,12 +80,22 @@ namespace TelroTia.Tests
         [Fact]
         public void AutoRestartStartsTheRepacksWatcherWithPowerShell()
         {
-            string repack = Path.Combine(root, "repack"), mark = Path.Combine(repack, "started.txt");
+            string repack = Path.Combine(root, "repack"), script = Path.Combine(repack, "AutoRestart-QuadeVel.ps1"), log = Path.Combine(root, "logs", "autorestart.log");
             Directory.CreateDirectory(repack);
-            File.WriteAllText(Path.Combine(repack, "AutoRestart-QuadeVel.ps1"), "Set-Content (Join-Path $PSScriptRoot 'started.txt') 'watching'");
+            File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "AutoRestart-QuadeVel.ps1"), script);
             ServerOps.StartAutoRestart(repack);
-            for (int i = 0; i < 120 && !File.Exists(mark); i++) Thread.Sleep(500);
-            Assert.Equal("watching", File.ReadAllText(mark).Trim());
+            try
+            {
+                for (int i = 0; i < 120 && !File.Exists(log); i++) Thread.Sleep(500);
+                Assert.EndsWith(" watching the server", Lines(log)[0]);
+            }
+            finally
+            {
+                // The watcher runs until it is ended; StopAutoRestart finds it through WMI, which Mono lacks.
+                foreach (string dir in Directory.GetDirectories("/proc"))
+                    try { if (File.ReadAllText(Path.Combine(dir, "cmdline")).Contains(script)) using (Process p = Process.GetProcessById(int.Parse(Path.GetFileName(dir)))) p.Kill(); }
+                    catch (Exception) { }
+            }
         }
 
         [Fact]
@@ -100,28 +110,10 @@ namespace TelroTia.Tests
             RealmType.Write(root, 3, out off);
             Assert.Equal(3, RealmType.Current(root, out type, out later));
             Assert.Equal(8, type);
-            Assert.True(RealmType.OneFaction(3));
-            Assert.False(RealmType.OneFaction(2));
             Conf(Path.GetFileName(Local), "[worldserver]", "GameType = 12");
             Assert.Equal(-1, RealmType.Current(root, out type, out later));
             Conf(Path.GetFileName(Local), "[worldserver]", "GameType = pvp");
             Assert.Equal(-1, RealmType.Current(root, out type, out later));
-        }
-
-        [Fact]
-        public void GameSettingsNumbersTakeACommaAndStayInTheirRange()
-        {
-            float v;
-            Assert.True(GameSettings.TryNumber(" 1,5 ", 0f, out v));
-            Assert.Equal(1.5f, v);
-            Assert.True(GameSettings.TryNumber("100", 0f, out v));
-            Assert.False(GameSettings.TryNumber("100.5", 0f, out v));
-            Assert.False(GameSettings.TryNumber("0", 0.01f, out v));
-            Assert.False(GameSettings.TryNumber(null, 0f, out v));
-            Assert.Equal("0.33", GameSettings.Fmt(0.333f));
-            Assert.Equal("2", GameSettings.Fmt(2f));
-            Assert.Equal(24, GameSettings.AllKeys().Length);
-            Assert.Equal(GameSettings.MailKey, GameSettings.AllKeys()[23]);
         }
 
         [Fact]

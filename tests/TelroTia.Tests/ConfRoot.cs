@@ -30,6 +30,9 @@ namespace TelroTia.Tests
 
         protected static string[] Lines(string path) { return File.ReadAllLines(path); }
 
+        // The tests' own folder, also from a step run in the launcher as a program (LaunchRoot.Step).
+        protected static string Bin { get { return Environment.GetEnvironmentVariable("LAUNCHER_TESTS_DIR") ?? AppDomain.CurrentDomain.BaseDirectory; } }
+
         // Runs the form; each open message box is answered Yes and its text kept, and every 200 ms
         // step is asked whether the work is done, which closes the form (a minute at most). Two
         // timers, as Mono fires no timer again while its own Tick runs. The texts, in order.

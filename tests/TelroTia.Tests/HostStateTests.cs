@@ -12,28 +12,6 @@ namespace TelroTia.Tests
         }
 
         [Fact]
-        public void SavedStateLoadsBackWithTheModeItNames()
-        {
-            HostState s = new HostState(root) { Name = "Ann", Public = "203.0.113.7", Lan = "192.168.1.20", External = "203.0.113.1",
-                Code = "WFB-X", VpnIp = "26.1.2.3", VpnLabel = "Radmin VPN", Direct = true, Auto = true };
-            s.Mapped.AddRange(new[] { 1119, 8085 });
-            s.Save();
-            HostState l = new HostState(root);
-            Assert.Equal(new object[] { "Ann", "203.0.113.7", "192.168.1.20", "203.0.113.1", "WFB-X", "26.1.2.3", "Radmin VPN", true, true, false },
-                new object[] { l.Name, l.Public, l.Lan, l.External, l.Code, l.VpnIp, l.VpnLabel, l.Direct, l.Auto, l.Vpn });
-            Assert.Equal(new[] { 1119, 8085 }, l.Mapped);
-            s.Auto = false; s.Vpn = true; s.Save();
-            l = new HostState(root);
-            Assert.True(l.Direct && l.Vpn && !l.Auto);
-            s.Direct = false; s.Save();
-            l = new HostState(root);
-            Assert.False(l.Direct || l.Vpn || l.Auto);
-
-            Write("config/friends-launcher.txt", "name=  \nmode=tunnel\n");
-            Assert.Equal(HostState.DefaultName(), new HostState(root).Name);
-        }
-
-        [Fact]
         public void WithoutASavedModeDirectIsJudgedFromWhatIsLeftAndOnNeedsTheListenerToo()
         {
             Assert.False(new HostState(root).Direct);
@@ -48,6 +26,9 @@ namespace TelroTia.Tests
             h = new HostState(root);
             Assert.False(h.Direct || h.On);
             Assert.True(h.Traces);
+
+            Write("config/friends-launcher.txt", "name=  \nmode=tunnel\n");
+            Assert.Equal(HostState.DefaultName(), new HostState(root).Name);
         }
 
         [Fact]

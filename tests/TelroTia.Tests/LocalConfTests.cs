@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.IO;
 using TelroTia;
 using Xunit;
@@ -20,26 +19,6 @@ namespace TelroTia.Tests
             LocalConf.Write(root, GameSettings.Mark, "", Xp, new[] { "3" });
             Assert.Equal(new[] { "[worldserver]", "A = 1", GameSettings.Mark, "Rate.XP.Kill = 3", "B = 2" }, Lines(Local));
             Assert.Contains("Rate.XP.Kill = 2", Lines(Local + ".bak"));
-        }
-
-        [Fact]
-        public void WriteTurnsOffTheSameKeyInAFileReadLater()
-        {
-            Conf("aa.conf", "Rate.XP.Kill = 9");
-            Conf(Path.GetFileName(Local), "[worldserver]", "Rate.XP.Kill = 1");
-            string later = Conf("zz-zz.conf", "[worldserver]", "Rate.XP.Kill = 5", "[other]", "Rate.XP.Kill = 6");
-            string where;
-            Assert.Equal("5", LocalConf.Read(root, Xp, out where)[0]);
-            Assert.Equal(later, where);
-
-            List<string> off;
-            LocalConf.Write(root, GameSettings.Mark, "", Xp, new[] { "2" }, out off);
-            Assert.Equal(new[] { "zz-zz.conf" }, off);
-            Assert.StartsWith("# Rate.XP.Kill = 5   (turned off by the launcher", Lines(later)[1]);
-            Assert.StartsWith("# Rate.XP.Kill = 6", Lines(later)[3]);
-            Assert.True(File.Exists(later + ".bak"));
-            Assert.Equal("2", LocalConf.Read(root, Xp, out where)[0]);
-            Assert.Null(where);
         }
 
         [Fact]

@@ -19,6 +19,7 @@ namespace TelroTia.Tests
         public void PackageProblemNamesAtMostThreeMissingFilesUntilTheFirstLogin()
         {
             Put("repack/package-files.txt", "1\ta.txt\n1\tb.txt\n1\tc.txt\n1\td.txt\n");
+            Put("a.txt", "ab");
             string p = Setup.PackageProblem(root);
             Assert.Contains("    a.txt\n    b.txt\n    c.txt", p);
             Assert.DoesNotContain("d.txt", p);
