@@ -137,14 +137,14 @@ namespace TelroTia
         /// Stops the tray app and the model runners along with the server.
         public static void StopOllama()
         {
-            // Every process with each name is killed; a failure on one name does not stop the
+            // Every process with each name is killed; a failure on one process does not stop the
             // others.
             foreach (string name in new[] {"ollama app", "ollama", "ollama_llama_server"})
             {
                 try
                 {
                     foreach (Process p in Process.GetProcessesByName(name))
-                        using (p) { p.Kill(); }
+                        using (p) { try { p.Kill(); } catch (Exception) { } }
                 }
                 catch (Exception) { }
             }

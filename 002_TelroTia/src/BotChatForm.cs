@@ -260,7 +260,7 @@ namespace TelroTia
                         if (up) { RestartWanted = true; closeAt = DateTime.Now.AddSeconds(2.5); }
                     }
                 }
-                else { if (error.Length == 0) error = Lang.T("chat.cancelled"); step = ""; progress = -1; }
+                else { if (error.Length == 0) error = Lang.T("chat.cancelled"); step = ""; progress = -1; detail = ""; }
                 Refresh2();
             }
             if (closeAt != DateTime.MinValue && DateTime.Now >= closeAt) { closeAt = DateTime.MinValue; Close(); return; }

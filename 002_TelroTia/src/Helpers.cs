@@ -20,8 +20,8 @@ namespace TelroTia {
 			if (pics.TryGetValue(name, out b)) return b;
 			b = null;
 			// Any load error leaves b null, and callers must treat null as "no artwork" and draw a
-			// fallback or nothing.
-			try { using (Stream s = Res(name + ".png")) { if (s != null) b = new Bitmap(s); } } catch { }
+			// fallback or nothing. The stream stays open, as a Bitmap reads its source while it lives.
+			try { Stream s = Res(name + ".png"); if (s != null) b = new Bitmap(s); } catch { }
 			pics[name] = b;
 			return b;
 		}

@@ -158,6 +158,7 @@ public class HostForm : FriendFrame {
 		// This blocks until the script reports its exit code, so it belongs in a Run job, not on
 		// the UI thread.
 		done.WaitOne();
+		done.Close();
 		// A zero exit code is not enough: without a HOST_STATE line the run counts as failed, and
 		// the last plain output line becomes the reason.
 		if (code != 0 || !res.ContainsKey("STATE")) {

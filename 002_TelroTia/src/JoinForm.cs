@@ -79,7 +79,7 @@ namespace TelroTia
 
         void Join()
         {
-            if (busy) return;
+            if (busy || Result != null) return;
             JoinCode c = JoinCode.Decode(txtCode.Text);
             // Clears the messages from the previous try before this one starts.
             error = ""; done = ""; step = "";

@@ -182,9 +182,10 @@ namespace TelroTia
                     using (Process p = Process.GetProcessById(pid))
                     {
                         if (p.HasExited) continue;
-                        // cloudflared is killed only while its pid still carries that name, since
-                        // a pid may have been reused.
-                        if (pid == st.Pid || p.ProcessName.StartsWith("cloudflared")) p.Kill();
+                        // Each is killed only while its pid still carries its name (the host runs
+                        // under this executable's), since a pid may have been reused.
+                        if (pid == st.Pid ? string.Equals(p.ProcessName, Process.GetCurrentProcess().ProcessName, StringComparison.OrdinalIgnoreCase)
+                            : p.ProcessName.StartsWith("cloudflared")) p.Kill();
                     }
                 }
                 catch (Exception) { }

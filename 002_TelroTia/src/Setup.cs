@@ -519,7 +519,7 @@ public static class Setup {
         // Once a folder was marked as picked, saving that same folder again keeps the mark.
         if (wasPicked && SameDir(saved, dir)) picked = true;
         Directory.CreateDirectory(configDir);
-        File.WriteAllText(Path.Combine(configDir, "client.txt"), dir + (picked ? "\r\npicked" : "") + "\r\n", Encoding.ASCII);
+        File.WriteAllText(Path.Combine(configDir, "client.txt"), dir + (picked ? "\r\npicked" : "") + "\r\n", Encoding.UTF8);
     }
 
     // A remembered backup folder is replaced once a registered folder with an accepted build that is no backup appears.

@@ -141,6 +141,9 @@ namespace TelroTia.Tests
                 bool picked;
                 Assert.Equal(Path.GetFullPath(game), Path.GetFullPath(Setup.SavedClient(Path.Combine(f.Root, "config"), out picked)));
                 Assert.True(picked);
+                string accented = Path.Combine(root, "Jörg", "game");
+                Setup.SaveClient(Path.Combine(f.Root, "config"), accented, false);
+                Assert.Equal(accented, Setup.SavedClient(Path.Combine(f.Root, "config"), out picked));
                 Call(f, "SetLook", "ember");
                 Assert.Equal("ember", File.ReadAllText(Path.Combine(f.Root, "config", "launcher-look.txt")).Trim());
                 Call(f, "SetLanguage", "en");

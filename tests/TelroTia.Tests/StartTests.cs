@@ -101,7 +101,15 @@ namespace TelroTia.Tests
                 Assert.True(host.WaitForExit(60000));
             TunnelState kept = TunnelState.Load(root);
             Assert.NotEqual("", kept.Error);
-            Assert.Equal(kept.Error, Assert.ThrowsAny<Exception>(() => TunnelHost.WaitReady(root, 1)).Message);
+            // The ended host's pid now belongs to another program, which stopping the host leaves running.
+            using (Process other = Process.Start("sleep", "30"))
+            {
+                kept.Pid = other.Id;
+                kept.Save(root);
+                Assert.Equal(kept.Error, Assert.ThrowsAny<Exception>(() => TunnelHost.WaitReady(root, 1)).Message);
+                Assert.False(other.HasExited);
+                other.Kill();
+            }
             Assert.Null(TunnelState.Load(root));
         }
 
