@@ -100,7 +100,7 @@ public sealed class SettingsWindow : Window
             BorderBrush = new SolidColorBrush(Color.FromRgb(0x2A, 0x5A, 0x72)), BorderThickness = new Thickness(1),
         };
         var stack = new StackPanel();
-        stack.Children.Add(Row(L.Get("set.mysql"), L.Get("set.mysql.hint"), mysqlDir, mysqlState, () => Browse(mysqlDir, "mysqld.exe")));
+        stack.Children.Add(Row(L.Get("set.mysql"), L.Get("set.mysql.hint"), mysqlDir, mysqlState, () => Browse(mysqlDir, "mysql\\bin\\mysqld.exe")));
         stack.Children.Add(Spacer(14));
         stack.Children.Add(Row(L.Get("set.bnet"), L.Get("set.bnet.hint"), bnetDir, bnetState, () => Browse(bnetDir, "bnetserver.exe")));
         stack.Children.Add(Spacer(14));
@@ -311,12 +311,15 @@ public sealed class SettingsWindow : Window
     {
         // With CheckFileExists off, the user can accept the prefilled exe name in a folder that
         // lacks it. Only the folder part is kept.
-        var dlg = new OpenFileDialog { Title = L.Get("set.title"), FileName = probe, Filter = "可执行文件|*.exe|所有文件|*.*", CheckFileExists = false };
+        var dlg = new OpenFileDialog { Title = L.Get("set.title"), FileName = Path.GetFileName(probe), Filter = "可执行文件|*.exe|所有文件|*.*", CheckFileExists = false };
         // The starting folder is used only when it exists. Otherwise the dialog picks its own.
         if (box.Text != "" && Directory.Exists(box.Text)) dlg.InitialDirectory = box.Text;
         if (dlg.ShowDialog(this) == true)
         {
             var dir = Path.GetDirectoryName(dlg.FileName);
+            // An exe picked in the probe's own subfolder (mysql\bin) gives the folder above it.
+            var sub = Path.GetDirectoryName(probe);
+            if (sub != "" && dir != null && dir.EndsWith("\\" + sub, StringComparison.OrdinalIgnoreCase)) dir = dir.Substring(0, dir.Length - sub.Length - 1);
             // A null or empty folder part leaves the box unchanged.
             if (!string.IsNullOrEmpty(dir)) box.Text = dir;
         }
@@ -419,7 +422,8 @@ public sealed class SettingsWindow : Window
             // are kept.
             cfg.MysqlExe = ""; cfg.MysqlAdminExe = ""; cfg.MysqlArgs = "";
         }
-        LocalConfigStore.Save(cfg);
+        try { LocalConfigStore.Save(cfg); }
+        catch (IOException ex) { MessageBox.Show(this, ex.Message, L.Get("set.save"), MessageBoxButton.OK, MessageBoxImage.Error); return; }
         // This is set before Close so the flag is already true when ShowDialog returns to the
         // owner.
         Saved = true;

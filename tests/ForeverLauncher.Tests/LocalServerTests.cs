@@ -86,6 +86,8 @@ namespace ForeverLauncher.Tests
                 // A launcher started again sees them on their ports.
                 Assert.All(new LocalServer(LocalConfigStore.Load()).StartAll(), line => Assert.EndsWith("：已在运行，跳过", line));
 
+                // A realm switched off while its world server runs is stopped all the same.
+                servers.Config.Realms[1].Enabled = false;
                 var stopped = servers.StopAll().ToList();
                 var expected = new List<string>();
                 foreach (string world in new[] { "worldserver (B)", "worldserver (A)" })

@@ -261,7 +261,7 @@ namespace ForeverLauncher
         /// <summary>把当前的配置写回磁盘（编辑 realm 列表、换目录探测等操作之后调用）</summary>
         public static void Save(LocalConfig c)
         {
-            // Any failure is swallowed, so callers cannot tell whether the file was written.
+            // A failure is raised with the file's path, so the caller can tell the user.
             try
             {
                 Directory.CreateDirectory(Path.GetDirectoryName(FilePath));
@@ -280,7 +280,7 @@ namespace ForeverLauncher
                 // UTF-8 without a BOM; Load reads it back as UTF-8.
                 File.WriteAllText(FilePath, new JavaScriptSerializer().Serialize(d), new UTF8Encoding(false));
             }
-            catch { /* 保存失败时忽略 */ }
+            catch (Exception ex) { throw new IOException("保存失败：" + FilePath + "：" + ex.Message, ex); }
         }
 
         /// <summary>MysqlDir 下有 mysql\bin\mysqld.exe 时，把 MySQL 的路径、参数与端口一次性配好</summary>

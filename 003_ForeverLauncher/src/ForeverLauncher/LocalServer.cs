@@ -144,8 +144,8 @@ namespace ForeverLauncher
                 return log;
             }
             batchBusy = true;
-            // Reverse of the start order. Disabled worlds are never stopped here.
-            ServerProgram[] stopOrder = EnabledWorlds.Reverse().Concat(new[] { Bnet, Mysql }).ToArray();
+            // Reverse of the start order. A disabled world is stopped too while it still runs.
+            ServerProgram[] stopOrder = Worlds.Where(p => p.IsRunning || EnabledWorlds.Contains(p)).Reverse().Concat(new[] { Bnet, Mysql }).ToArray();
             try
             {
                 foreach (var p in stopOrder)
@@ -157,7 +157,7 @@ namespace ForeverLauncher
             }
             finally { batchBusy = false; }
             // 最后再扫一遍确认：仍在运行的逐个提示
-            var still = EnabledWorlds.Concat(new[] { Bnet, Mysql }).Where(p => p.IsRunning).ToArray();
+            var still = Worlds.Concat(new[] { Bnet, Mysql }).Where(p => p.IsRunning).ToArray();
             // This check runs after batchBusy is cleared.
             if (still.Length > 0)
                 foreach (var p in still) log.Add(p.Name + "：**仍未停止**，请检查该进程（可能需要管理员权限）");
