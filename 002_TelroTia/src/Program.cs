@@ -184,8 +184,7 @@ namespace TelroTia
                         if (p.HasExited) continue;
                         // Each is killed only while its pid still carries its name (the host runs
                         // under this executable's), since a pid may have been reused.
-                        if (pid == st.Pid ? string.Equals(p.ProcessName, Process.GetCurrentProcess().ProcessName, StringComparison.OrdinalIgnoreCase)
-                            : p.ProcessName.StartsWith("cloudflared")) p.Kill();
+                        if (pid == st.Pid ? TunnelState.Alive(pid, Process.GetCurrentProcess().ProcessName) : p.ProcessName.StartsWith("cloudflared")) p.Kill();
                     }
                 }
                 catch (Exception) { }
