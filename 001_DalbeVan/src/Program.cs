@@ -129,13 +129,12 @@ namespace DalbeVan {
         }
 
         static Button MkButton(string text, int x, int y, int w, int h, Color border) {
-            var b = new Button {
+            return new Button {
                 Text = text, Location = new Point(x, y), Size = new Size(w, h),
                 FlatStyle = FlatStyle.Flat,
                 FlatAppearance = { BorderColor = border, MouseOverBackColor = Color.FromArgb(30, border) },
                 BackColor = C_CARD, ForeColor = C_FG, Cursor = Cursors.Hand
             };
-            return b;
         }
 
         static void Browse() {
@@ -337,8 +336,7 @@ namespace DalbeVan {
         }
 
         static string GuessClientDir() {
-            var drives = DriveInfo.GetDrives();
-            foreach (var d in drives) {
+            foreach (var d in DriveInfo.GetDrives()) {
                 // Only <drive>:\game on fixed or removable drives is searched. Network and optical
                 // drives are skipped.
                 if (d.DriveType != DriveType.Fixed && d.DriveType != DriveType.Removable) continue;
