@@ -140,10 +140,10 @@ public sealed class SettingsWindow : Window
 
     FrameworkElement Row(string title, string hint, TextBox box, TextBlock state, Action browse)
     {
-        var stack = new Grid();
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        var grid = new Grid();
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
 
         var header = new DockPanel { Margin = new Thickness(0, 0, 0, 7) };
         DockPanel.SetDock(header, Dock.Left);
@@ -157,7 +157,7 @@ public sealed class SettingsWindow : Window
         // alignment is what puts the buttons at the edge.
         DockPanel.SetDock(links, Dock.Right);
         header.Children.Add(links);
-        stack.Children.Add(header);
+        grid.Children.Add(header);
 
         var path = new Grid();
         path.ColumnDefinitions.Add(new ColumnDefinition { Width = new GridLength(1, GridUnitType.Star) });
@@ -172,29 +172,29 @@ public sealed class SettingsWindow : Window
         browseBtn.Margin = new Thickness(10, 0, 0, 0);
         Grid.SetColumn(browseBtn, 1);
         path.Children.Add(browseBtn);
-        stack.Children.Add(path);
+        grid.Children.Add(path);
         Grid.SetRow(path, 1);
 
         state.Margin = new Thickness(2, 6, 0, 0);
         state.FontSize = 11.5;
         state.FontFamily = new FontFamily("Consolas, Segoe UI");
-        stack.Children.Add(state);
+        grid.Children.Add(state);
         Grid.SetRow(state, 2);
 
-        return stack;
+        return grid;
     }
 
     FrameworkElement PortCol(string label, TextBox box)
     {
-        var stack = new Grid { Margin = new Thickness(0, 0, 12, 0) };
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-        stack.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-        stack.Children.Add(new TextBlock { Text = label, FontSize = 12, Foreground = Subtle, Margin = new Thickness(2, 0, 0, 6) });
+        var grid = new Grid { Margin = new Thickness(0, 0, 12, 0) };
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+        grid.Children.Add(new TextBlock { Text = label, FontSize = 12, Foreground = Subtle, Margin = new Thickness(2, 0, 0, 6) });
         StyleTextBox(box);
         box.FontSize = 14;
         Grid.SetRow(box, 1);
-        stack.Children.Add(box);
-        return stack;
+        grid.Children.Add(box);
+        return grid;
     }
 
     static System.Windows.UIElement Spacer(double h) { return new Border { Height = h }; }

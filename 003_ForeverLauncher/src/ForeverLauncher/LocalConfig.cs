@@ -182,8 +182,7 @@ namespace ForeverLauncher
             try
             {
                 string raw = File.ReadAllText(FilePath, Encoding.UTF8);
-                var ser = new JavaScriptSerializer();
-                var deser = ser.Deserialize<Dictionary<string, object>>(raw);
+                var deser = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(raw);
                 // A JSON null body returns right away, skipping BinDir detection, Normalize and
                 // MySQL autofill.
                 if (deser == null) return c;
@@ -365,7 +364,7 @@ namespace ForeverLauncher
         public static string DetectBinDir()
         {
             const string relative = @"SourceAndBuild\ForeverBuild\bin\RelWithDebInfo";
-            var found = new List<string>();
+            var seen = new List<string>();
             string start = ExeDir;
             var candidates = new List<string>();
             // Length > 3 stops before a drive root such as "C:\", so roots are never tested. The
@@ -381,8 +380,8 @@ namespace ForeverLauncher
             foreach (string cand in candidates)
             {
                 // Exact string compare: the same folder spelled differently is tested again.
-                if (string.IsNullOrEmpty(cand) || found.Contains(cand)) continue;
-                found.Add(cand);
+                if (string.IsNullOrEmpty(cand) || seen.Contains(cand)) continue;
+                seen.Add(cand);
                 // Both executables are required. The result is returned as a full path.
                 if (File.Exists(Path.Combine(cand, "worldserver.exe")) &&
                     File.Exists(Path.Combine(cand, "bnetserver.exe")))

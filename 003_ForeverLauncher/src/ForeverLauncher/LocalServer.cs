@@ -57,9 +57,8 @@ namespace ForeverLauncher
 
             // 每个 realm 一个 worldserver（进程名相同）
             Worlds.Clear();
-            foreach (var realm in c.EffectiveRealms())
+            foreach (var r in c.EffectiveRealms())
             {
-                var r = realm; // 闭包固定
                 // Closures read c and r on each call, so edits to paths or ports apply without
                 // rebuilding. Adding or removing realms does not.
                 Worlds.Add(new ServerProgram("worldserver (" + r.Name + ")",
