@@ -52,7 +52,7 @@ namespace TelroTia
         private const string Mark = "# AI bots: ";  // the line in the server's own playerbots.conf, after the bot module's block
 
         public static string BridgeTools(string root) { return Path.Combine(Path.Combine(root, "repack"), "bot-bridge"); }
-        public static string Program(string root)     { return Path.Combine(BridgeTools(root), "bot_bridge_ollama.py"); }
+        public static string BridgeScript(string root) { return Path.Combine(BridgeTools(root), "bot_bridge_ollama.py"); }
         public static string ModelsFile(string root)  { return Path.Combine(BridgeTools(root), "models.txt"); }
         public static string Guide(string root)       { return Path.Combine(BridgeTools(root), "README.txt"); }
 
@@ -361,7 +361,7 @@ namespace TelroTia
         public static string Arguments(string root, AiChoice c)
         {
             var parts = new List<string>();
-            parts.Add(Quote(Program(root)));
+            parts.Add(Quote(BridgeScript(root)));
             parts.Add(Quote(BridgeDir(root)));
             // The model is not escaped; it can carry no quote or space only when it came through
             // Load's character check.
@@ -487,7 +487,7 @@ namespace TelroTia
             // Nothing starts without the setting on, a model, our own Python and the bridge
             // program.
             if (!c.On || c.Model.Length == 0 ||
-                !File.Exists(PythonExe(root)) || !File.Exists(Program(root)))
+                !File.Exists(PythonExe(root)) || !File.Exists(BridgeScript(root)))
             {
                 return false;
             }

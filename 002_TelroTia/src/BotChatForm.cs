@@ -79,10 +79,10 @@ namespace TelroTia
 
             btnBetter = Mk(Lang.T("chat.better"), BtnKind.Small, 44, 362, 290, 32);
             btnSmall = Mk(Lang.T("chat.small"), BtnKind.Small, 346, 362, 290, 32);
-            btnBetter.Click += delegate { model = "llama3.2:3b"; Refresh2(); };
-            btnSmall.Click += delegate { model = "llama3.2:1b"; Refresh2(); };
+            btnBetter.Click += delegate { model = "llama3.2:3b"; RefreshButtons(); };
+            btnSmall.Click += delegate { model = "llama3.2:1b"; RefreshButtons(); };
 
-            // The label of btnOn is set in Refresh2() - it depends on what's already pulled.
+            // The label of btnOn is set in RefreshButtons() - it depends on what's already pulled.
             btnOn = Mk("", BtnKind.Small, 44, 458, 210, 40);
             btnOff = Mk(Lang.T("chat.off"), BtnKind.Small, 262, 458, 120, 40);
             btnRemove = Mk(Lang.T("chat.remove"), BtnKind.Small, 390, 458, 150, 40);
@@ -98,7 +98,7 @@ namespace TelroTia
             ui = new System.Windows.Forms.Timer(); ui.Interval = 150; ui.Tick += delegate { Tick(); };
             Shown += delegate { ui.Start(); Look(); };
             FormClosing += OnClosing;
-            Refresh2();
+            RefreshButtons();
         }
 
         FButton Mk(string text, BtnKind kind, int x, int y, int w, int h)
@@ -116,11 +116,11 @@ namespace TelroTia
                 List<string> got = null;
                 if (up) { try { got = BotChat.Models(); } catch (Exception) { } }
                 ollamaUp = up; pulled = got;
-                try { BeginInvoke((MethodInvoker)Refresh2); } catch (Exception) { }
+                try { BeginInvoke((MethodInvoker)RefreshButtons); } catch (Exception) { }
             }) { IsBackground = true }.Start();
         }
 
-        void Refresh2()
+        void RefreshButtons()
         {
             bool idle = work == 0;
             btnBetter.Selected = model == "llama3.2:3b";
@@ -159,7 +159,7 @@ namespace TelroTia
                 catch (Exception e) { error = cancel ? Lang.T("chat.cancelled") : e.Message; }
                 work = 0;
             }) { IsBackground = true }.Start();
-            Refresh2();
+            RefreshButtons();
         }
 
         bool Cancelled() { return cancel; }
@@ -261,11 +261,11 @@ namespace TelroTia
                     }
                 }
                 else { if (error.Length == 0) error = Lang.T("chat.cancelled"); step = ""; progress = -1; detail = ""; }
-                Refresh2();
+                RefreshButtons();
             }
             if (closeAt != DateTime.MinValue && DateTime.Now >= closeAt) { closeAt = DateTime.MinValue; Close(); return; }
             if (work != 0 || anim % 8 == 0) Invalidate(Zoom.R(new Rectangle(24, 160, 632, 290)));
-            if (work == 0 && anim % 20 == 0) Refresh2();   // refresh the buttons now and then
+            if (work == 0 && anim % 20 == 0) RefreshButtons();   // refresh the buttons now and then
         }
 
         void OnClosing(object sender, FormClosingEventArgs e)

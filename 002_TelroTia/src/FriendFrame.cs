@@ -64,7 +64,7 @@ namespace TelroTia
             return t;
         }
 
-        protected void Paint0(Graphics g, string title)
+        protected void PaintFrame(Graphics g, string title)
         {
             Zoom.Begin(g);
             g.SmoothingMode = SmoothingMode.AntiAlias;
@@ -246,7 +246,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("bots.title"));
+            PaintFrame(g, Lang.T("bots.title"));
             using (Font ui = Art.Ui(10.0f), uis = Art.Ui(9.0f))
             {
                 var memory = ramGb > 0

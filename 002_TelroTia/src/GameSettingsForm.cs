@@ -76,11 +76,11 @@ namespace TelroTia
             string[] std = StandardValues();
             shown = new string[have.Length];
             for (int i = 0; i < have.Length; i++) shown[i] = have[i] != null ? Norm(have[i]) : std[i];
-            Show(shown);
+            ShowValues(shown);
         }
 
         // Puts values (in the order of AllKeys) into the boxes, the presets and the mail box.
-        void Show(string[] v)
+        void ShowValues(string[] v)
         {
             int at = 0;
             for (int i = 0; i < nums.Length; i++)
@@ -111,7 +111,7 @@ namespace TelroTia
 
         void Standard()
         {
-            Show(StandardValues());
+            ShowValues(StandardValues());
             note = Lang.T("game.standard.note"); noteColor = Skin.OkColor;
             Invalidate();
         }
@@ -164,7 +164,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("game.title"));
+            PaintFrame(g, Lang.T("game.title"));
             using (Font ui = Art.Ui(9.5f), small = Art.Ui(9f))
             {
                 Skin.Text(g, Lang.T("game.what"), small, Skin.Txt2, new RectangleF(44, 196, 592, 30));

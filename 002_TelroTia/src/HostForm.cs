@@ -75,7 +75,7 @@ public class HostForm : FriendFrame {
 			// A tunnel code with no tunnel behind it is stale, so it is dropped before the dialog
 			// shows it.
 			if (!st.Direct && st.Code.Length > 0 && st.Tunnel == null) { st.Code = ""; st.Save(); Fill(); }
-			if (st.On) Refresh0();
+			if (st.On) RefreshAddress();
 		};
 		FormClosing += delegate(object s, FormClosingEventArgs e) {
 			// Closing waits for the running job, which still writes the state and this form's
@@ -114,7 +114,7 @@ public class HostForm : FriendFrame {
 		Invalidate();
 	}
 
-	private void Refresh0() {
+	private void RefreshAddress() {
 		if (!st.Direct) { CheckTunnel(); return; }
 		// Only an auto address is looked up again; a fixed address is kept as set.
 		if (st.AddressSetting != "auto") return;
@@ -389,7 +389,7 @@ public class HostForm : FriendFrame {
 
 	protected override void OnPaint(PaintEventArgs e) {
 		Graphics g = e.Graphics;
-		Paint0(g, Lang.T("host.title"));
+		PaintFrame(g, Lang.T("host.title"));
 		bool on = st.On;
 		// The status line shows, in order of priority: the running step, a failure, a finished
 		// step, then the on/off state.

@@ -28,7 +28,7 @@ namespace TelroTia {
             Load();
         }
 
-        string File1 { get { return Path.Combine(Path.Combine(root, "config"), "friends-launcher.txt"); } }
+        string LauncherState { get { return Path.Combine(Path.Combine(root, "config"), "friends-launcher.txt"); } }
 
         // the server scripts record their choice here, so "bound" alone never
         // proves the listener is actually exposed when auto-expose was off
@@ -79,7 +79,7 @@ namespace TelroTia {
 
         void Load() {
             try {
-                foreach (string line in File.ReadAllLines(File1, Encoding.UTF8)) {
+                foreach (string line in File.ReadAllLines(LauncherState, Encoding.UTF8)) {
                     int i = line.IndexOf('=');
                     // Skips lines with no '=' or an empty key. Keys must match exactly, while
                     // values are trimmed.
@@ -106,7 +106,7 @@ namespace TelroTia {
             if (Name.Length == 0) Name = DefaultName();
             // Only a file without any mode line falls back to leftovers. Mapped ports are loaded
             // by then, so a saved upnp list alone is enough to count as direct.
-            if (!File.Exists(File1) || !Regex.IsMatch(File.ReadAllText(File1), "(?m)^mode="))
+            if (!File.Exists(LauncherState) || !Regex.IsMatch(File.ReadAllText(LauncherState), "(?m)^mode="))
                 Direct = DirectTraces;      // only ever judged from traces, never from the tunnel
         }
 
@@ -119,10 +119,10 @@ namespace TelroTia {
 
         public void Save() {
             try {
-                Directory.CreateDirectory(Path.GetDirectoryName(File1));
+                Directory.CreateDirectory(Path.GetDirectoryName(LauncherState));
                 List<string> ports = new List<string>();
                 foreach (int p in Mapped) ports.Add(p.ToString());
-                File.WriteAllLines(File1, new string[] {
+                File.WriteAllLines(LauncherState, new string[] {
                     "name=" + Name,
                     "public=" + Public,
                     "lan=" + Lan,

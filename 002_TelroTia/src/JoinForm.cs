@@ -290,7 +290,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("join.title"));
+            PaintFrame(g, Lang.T("join.title"));
             // Order of what is shown: the current step while busy, then success, then failure,
             // then the normal heading.
             string status = busy ? step : done.Length > 0 ? done : error.Length > 0 ? Lang.T("join.failed") : Lang.T("join.head");

@@ -84,7 +84,7 @@ namespace TelroTia
             list.SetBounds(0, 8, 300, 170);
             list.Font = Art.Ui(10f); list.BorderStyle = BorderStyle.FixedSingle;
             list.BackColor = Skin.PanelMid; list.ForeColor = Skin.Txt;
-            list.SelectedIndexChanged += delegate { Selected0(); };
+            list.SelectedIndexChanged += delegate { SelectionChanged(); };
             pageServer.Controls.Add(list);
             btnAdd = Mk(pageServer, Lang.T("btn.add"), BtnKind.Small, 312, 8, 200, 34);
             btnRemove = Mk(pageServer, Lang.T("btn.remove"), BtnKind.Small, 312, 48, 200, 34);
@@ -102,8 +102,8 @@ namespace TelroTia
 
             timer = new System.Windows.Forms.Timer();
             timer.Interval = 3000;
-            timer.Tick += delegate { Probe0(); };
-            Shown += delegate { timer.Start(); Probe0(); First(); };
+            timer.Tick += delegate { ProbeInBackground(); };
+            Shown += delegate { timer.Start(); ProbeInBackground(); First(); };
             FormClosing += delegate (object s, FormClosingEventArgs e)
             {
                 // The server is not stopped with the launcher, so closing only asks.
@@ -211,17 +211,17 @@ namespace TelroTia
             foreach (Server s in servers) list.Items.Add(s.Name);
             if (servers.Count > 0) list.SelectedIndex = Math.Max(0, servers.IndexOf(keep));
             btnRemove.Enabled = servers.Count > 0;
-            Selected0();
+            SelectionChanged();
         }
 
         void SelectServer(Server s) { list.SelectedIndex = servers.IndexOf(s); }
 
-        void Selected0()
+        void SelectionChanged()
         {
             status = new string[] { "status.checking", "", "" };
             selectedAt = DateTime.UtcNow;
             Invalidate(true);
-            if (Visible) Probe0();
+            if (Visible) ProbeInBackground();
         }
 
         // Add... : the details typed by hand, then the certificate question.
@@ -306,7 +306,7 @@ namespace TelroTia
         }
 
         // The timer's read: off the window's thread, one at a time.
-        void Probe0()
+        void ProbeInBackground()
         {
             if (probing) return;
             probing = true;
@@ -504,7 +504,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("add.title"));
+            PaintFrame(g, Lang.T("add.title"));
             using (Font f = Art.Ui(10f))
             {
                 string[] keys = { "info.name", "info.address", "info.portal", "info.group" };

@@ -477,7 +477,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("untested.title"));
+            PaintFrame(g, Lang.T("untested.title"));
             using (Font f = Art.Ui(10f))
             using (Font small = Art.Ui(9f))
             {

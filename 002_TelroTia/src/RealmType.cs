@@ -127,7 +127,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("realm.title"));
+            PaintFrame(g, Lang.T("realm.title"));
             using (var ui = Art.Ui(10)) using (var small = Art.Ui(9))
             {
                 Skin.Text(g, Lang.T("realm.what"), ui, Skin.Txt, new RectangleF(44, 198, 592, 56));

@@ -149,7 +149,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("setup.title"));
+            PaintFrame(g, Lang.T("setup.title"));
             // Two lines: the longest step wraps.
             using (Font f = Art.Head(13f)) Skin.Text(g, step, f, Color.White, new RectangleF(44, 198, 592, 52), null);
         }

@@ -61,7 +61,7 @@ namespace TelroTia
         protected override void OnPaint(PaintEventArgs e)
         {
             Graphics g = e.Graphics;
-            Paint0(g, Lang.T("start.title"));
+            PaintFrame(g, Lang.T("start.title"));
             using (Font f = Art.Head(13f)) Skin.Text(g, Lang.T("start.head"), f, Color.White, new RectangleF(44, 198, 592, 26), null);
             using (Font f = Art.Ui(9f))
             {

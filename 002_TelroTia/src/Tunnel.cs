@@ -24,15 +24,15 @@ namespace TelroTia
         public bool Ready;
         public string Error = "";
 
-        static string File1(string root) { return Path.Combine(Path.Combine(root, "config"), "tunnel.txt"); }
+        static string StateFile(string root) { return Path.Combine(Path.Combine(root, "config"), "tunnel.txt"); }
 
         // The file whose presence asks the host to stop.
         public static string StopFile(string root) { return Path.Combine(Path.Combine(root, "config"), "tunnel.stop"); }
 
         public void Save(string root)
         {
-            Directory.CreateDirectory(Path.GetDirectoryName(File1(root)));
-            File.WriteAllLines(File1(root), new string[] {
+            Directory.CreateDirectory(Path.GetDirectoryName(StateFile(root)));
+            File.WriteAllLines(StateFile(root), new string[] {
                 "pid=" + Pid, "cfpid=" + CfPid, "token=" + Token, "label=" + Label,
                 "ready=" + (Ready ? "1" : "0"), "error=" + Regex.Replace(Error ?? "", @"[\r\n]+", " ") }, new UTF8Encoding(false));
         }
@@ -42,9 +42,9 @@ namespace TelroTia
         {
             try
             {
-                if (!File.Exists(File1(root))) return null;
+                if (!File.Exists(StateFile(root))) return null;
                 TunnelState st = new TunnelState();
-                foreach (string line in File.ReadAllLines(File1(root), Encoding.UTF8))
+                foreach (string line in File.ReadAllLines(StateFile(root), Encoding.UTF8))
                 {
                     int i = line.IndexOf('=');
                     if (i < 1) continue;
@@ -63,7 +63,7 @@ namespace TelroTia
 
         public static void Remove(string root)
         {
-            try { File.Delete(File1(root)); } catch (Exception) { }
+            try { File.Delete(StateFile(root)); } catch (Exception) { }
         }
 
         // True while pid runs under that process name.

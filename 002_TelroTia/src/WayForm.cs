@@ -29,7 +29,7 @@ namespace TelroTia
 
         protected override void OnPaint(PaintEventArgs e)
         {
-            Graphics g = e.Graphics; Paint0(g, Lang.T("host.way.title"));
+            Graphics g = e.Graphics; PaintFrame(g, Lang.T("host.way.title"));
             using (Font f = Art.Ui(9f))
             {
                 int y = 212;
