@@ -222,21 +222,21 @@ namespace TelroTia
         {
             // Values in the order of Keys. When off, every switch is 0, but the model key still
             // gets a quoted name, falling back to llama3.2:3b when none is chosen.
-            string[] relevant = c.On
+            string[] values = c.On
                 ? new string[] { "1", "1", c.Swearing ? "1" : "0", "1", "\"" + c.Model + "\"" }
                 : new string[] { "0", "0", "0", "0", "\"" + (c.Model.Length > 0 ? c.Model : "llama3.2:3b") + "\"" };
             string note = c.On
                 ? "on, " + c.Model + (c.Swearing ? ", swearing allowed" : "") + " (set by the launcher's AI BOTS tab; change it there)"
                 : "off (set by the launcher's AI BOTS tab; change it there)";
-            List<string> errors;
-            LocalConf.Write(root, Mark, note, Keys, relevant, new string[0], OldMarks, out errors);
-            return errors;
+            List<string> laterOff;
+            LocalConf.Write(root, Mark, note, Keys, values, new string[0], OldMarks, out laterOff);
+            return laterOff;
         }
 
         public static bool RealmOn(string root, out string model)
         {
-            string error;
-            string[] values = LocalConf.Read(root, Keys, out error);
+            string later;
+            string[] values = LocalConf.Read(root, Keys, out later);
             // Index 4 is ChatModel.Model; a missing value becomes "".
             model = values[4] ?? "";
             // Index 0 is Bridge.Enable. Either "1" or "true" in any case counts as on.
@@ -261,12 +261,12 @@ namespace TelroTia
             long best = 0;		// the biggest one found; a machine can have more than one card
             try
             {
-                using (Microsoft.Win32.RegistryKey root = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
+                using (Microsoft.Win32.RegistryKey adapters = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
                            @"SYSTEM\CurrentControlSet\Control\Class\{4d36e968-e325-11ce-bfc1-08002be10318}"))
                 {
-                    if (root != null)
+                    if (adapters != null)
                     {
-                        foreach (string name in root.GetSubKeyNames())
+                        foreach (string name in adapters.GetSubKeyNames())
                         {
                             // the card records are the 0000, 0001, ... folders; one that cannot be opened is passed over
                             if (!Regex.IsMatch(name, @"^\d{4}$"))
@@ -275,7 +275,7 @@ namespace TelroTia
                             }
                             try
                             {
-                                using (Microsoft.Win32.RegistryKey card = root.OpenSubKey(name))
+                                using (Microsoft.Win32.RegistryKey card = adapters.OpenSubKey(name))
                                 {
                                     if (card == null)
                                     {

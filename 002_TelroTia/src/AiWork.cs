@@ -339,15 +339,15 @@ namespace TelroTia
         {
             // Under %TEMP%, not beside the launcher: an installer that fails partway leaves its
             // debris where it can be swept.
-            string ask = Path.Combine(Path.GetTempPath(), "TelroTia-ollama");
-            Directory.CreateDirectory(ask);
+            string tempDir = Path.Combine(Path.GetTempPath(), "TelroTia-ollama");
+            Directory.CreateDirectory(tempDir);
             // A file with the wrong signer is downloaded once more; a second failure is reported
             // rather than installed.
             string setup = null;
             for (int attempt = 0; attempt < 2; attempt++)
             {
                 setup = Download("https://ollama.com/download/OllamaSetup.exe",
-                                 Path.Combine(ask, "OllamaSetup.exe"), Lang.T("ai.step.download"));
+                                 Path.Combine(tempDir, "OllamaSetup.exe"), Lang.T("ai.step.download"));
                 if (setup == null) return;
                 Step = Lang.T("ai.step.verify"); Progress = -1f; Detail = "";
                 string cert = Authenticode.Signer(setup);
@@ -500,9 +500,9 @@ namespace TelroTia
             if (url == null || good == null || !url.StartsWith("https://www.python.org/"))
             { Error = Lang.T("ai.err.python", "index"); return; }
 
-            string ask = Path.Combine(Path.GetTempPath(), "TelroTia-python");
-            Directory.CreateDirectory(ask);
-            string zip = Download(url, Path.Combine(ask, "python-embed.zip"), Lang.T("ai.step.python"));
+            string tempDir = Path.Combine(Path.GetTempPath(), "TelroTia-python");
+            Directory.CreateDirectory(tempDir);
+            string zip = Download(url, Path.Combine(tempDir, "python-embed.zip"), Lang.T("ai.step.python"));
             if (zip == null) return; // Cancel
             Step = Lang.T("ai.step.verify"); Progress = -1f; Detail = "";
             using (SHA256 sha = SHA256.Create())

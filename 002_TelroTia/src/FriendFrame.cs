@@ -174,10 +174,10 @@ namespace TelroTia
             {
                 // Adopt runs before the first Read so the buttons show the adopted state. A
                 // failure goes to the note instead of stopping the window.
-                var done = BotCount.Adopt(root);
-                if (done.Count > 0)
+                var adopted = BotCount.Adopt(root);
+                if (adopted.Count > 0)
                 {
-                    note = Lang.T("bots.adopted", string.Join(", ", done.ToArray()), Path.GetFileName(BotChat.LocalConf(root)));
+                    note = Lang.T("bots.adopted", string.Join(", ", adopted.ToArray()), Path.GetFileName(BotChat.LocalConf(root)));
                     noteColor = Skin.OkColor;
                 }
             }
@@ -212,10 +212,10 @@ namespace TelroTia
             try
             {
                 List<string> offLater;
-                int done = BotSwitch.Write(root, wantOn, out offLater);
+                int tidied = BotSwitch.Write(root, wantOn, out offLater);
                 Changed = true;
                 note = Lang.T(wantOn ? "bots.savedmasteron" : "bots.savedmasteroff")
-                    + (done > 0 ? " " + Lang.T("bots.tidied", done, Path.GetFileName(BotChat.LocalConf(root))) : "")
+                    + (tidied > 0 ? " " + Lang.T("bots.tidied", tidied, Path.GetFileName(BotChat.LocalConf(root))) : "")
                     + (offLater.Count > 0 ? " " + Lang.T("bots.lateroff", string.Join(", ", offLater.ToArray())) : "");
                 noteColor = Skin.OkColor;
             }
@@ -229,12 +229,12 @@ namespace TelroTia
             try
             {
                 List<string> offLater;
-                int done = BotCount.Write(root, p, out offLater);
+                int tidied = BotCount.Write(root, p, out offLater);
                 Changed = true;
                 note = (p == BotCount.Off
                         ? Lang.T("bots.savedoff")
                         : Lang.T("bots.saved", Lang.T(BotCount.Names[p]), BotCount.Describe(BotCount.Values[p])))
-                    + (done > 0 ? " " + Lang.T("bots.tidied", done, Path.GetFileName(BotChat.LocalConf(root))) : "")
+                    + (tidied > 0 ? " " + Lang.T("bots.tidied", tidied, Path.GetFileName(BotChat.LocalConf(root))) : "")
                     + (offLater.Count > 0 ? " " + Lang.T("bots.lateroff", string.Join(", ", offLater.ToArray())) : "");
                 noteColor = Skin.OkColor;
             }

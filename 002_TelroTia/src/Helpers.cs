@@ -72,16 +72,16 @@ namespace TelroTia {
 			try { using (Graphics g = Graphics.FromHwnd(IntPtr.Zero)) dpi = g.DpiX; } catch { }
 			// The scale is the system DPI ratio times 1.2. At 144 dpi this gives 1.5 * 1.2 = 1.8,
 			// before the screen limit is applied.
-			float img = dpi / 96f * Bigger;
+			float scale = dpi / 96f * Bigger;
 			try {
 				var wa = Screen.PrimaryScreen.WorkingArea;
 				// The scale is capped so the 840x572 layout fills at most 96% of the working-area
 				// width and 94% of its height. On a 1366x728 area: min(1.56, 1.19) = 1.19.
-				img = Math.Min(img, Math.Min(wa.Width * 0.96f / MainW, wa.Height * 0.94f / MainH));
+				scale = Math.Min(scale, Math.Min(wa.Width * 0.96f / MainW, wa.Height * 0.94f / MainH));
 			} catch { }
 			// The scale never goes below 1, so on very small screens the window can be larger than
 			// the working area.
-			S = Math.Max(1f, img);
+			S = Math.Max(1f, scale);
 		}
 		public static int I(float v) { return (int)Math.Round(v * S); }
 		public static Rectangle R(Rectangle r) { return Rectangle.FromLTRB(I(r.Left), I(r.Top), I(r.Right), I(r.Bottom)); }
@@ -339,8 +339,8 @@ namespace TelroTia {
 			var img = Art.Pic("winbtns");
 			int st = down ? 2 : (hover ? 1 : 0);
 			// Only the text "x" picks sprite row 0. Any other text uses row 1.
-			int col = Text == "x" ? 0 : 1;
-			if (img != null) g.DrawImage(img, new Rectangle(0, 0, LW, LH), new Rectangle(st * 26, col * 26, 26, 26), GraphicsUnit.Pixel);
+			int row = Text == "x" ? 0 : 1;
+			if (img != null) g.DrawImage(img, new Rectangle(0, 0, LW, LH), new Rectangle(st * 26, row * 26, 26, 26), GraphicsUnit.Pixel);
 		}
 		void PaintNav(Graphics g) {
 			var img = Art.Pic("tabs");

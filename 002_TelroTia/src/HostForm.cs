@@ -409,9 +409,9 @@ public class HostForm : FriendFrame {
 					? (st.Vpn ? Lang.T("host.where.vpn", shown, st.Lan) : Lang.T("host.where", shown, st.Lan))
 					: Lang.T("tunnel.where", (t != null ? t.Label + ".trycloudflare.com" : ""));
 				if (st.Auto) {
-					TunnelState task = st.Tunnel;
+					TunnelState tunnel = st.Tunnel;
 					if (st.VpnIp.Length > 0) where += ", " + st.VpnLabel + " " + st.VpnIp;
-					if (task != null && task.Ready && task.Label.Length > 0) where += ", " + Lang.T("host.where.cf");
+					if (tunnel != null && tunnel.Ready && tunnel.Label.Length > 0) where += ", " + Lang.T("host.where.cf");
 				}
 				Skin.Text(g, where, small, Skin.Txt2, new RectangleF(44, 380, 592, 18), null);
 			} else {

@@ -55,10 +55,10 @@ namespace TelroTia
             List<byte> b = new List<byte>();
 
             // Tunnel is checked first: when one is given, Address is not written at all.
-            IPAddress dummy = null, lan = null;
+            IPAddress ip = null, lan = null;
             bool tunnel = Tunnel != null;
-            // dummy is read below only when this is false, so it is then an IPv4 address.
-            bool addrIsName = !tunnel && (!IPAddress.TryParse(Address, out dummy) || dummy.AddressFamily != AddressFamily.InterNetwork);
+            // ip is read below only when this is false, so it is then an IPv4 address.
+            bool addrIsName = !tunnel && (!IPAddress.TryParse(Address, out ip) || ip.AddressFamily != AddressFamily.InterNetwork);
             // Tunnel codes never carry a LAN address; Decode rejects flag 4 together with a
             // tunnel.
             bool hasLan = !tunnel && Lan != null && IPAddress.TryParse(Lan, out lan) && lan.AddressFamily == AddressFamily.InterNetwork;
@@ -85,7 +85,7 @@ namespace TelroTia
                 b.Add((byte)nb.Length);
                 b.AddRange(nb);
             }
-            else if (!tunnel) b.AddRange(dummy.GetAddressBytes());
+            else if (!tunnel) b.AddRange(ip.GetAddressBytes());
             if (hasLan) b.AddRange(lan.GetAddressBytes());
             return Finish(b, custom);
         }

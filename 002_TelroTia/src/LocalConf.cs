@@ -162,14 +162,14 @@ namespace TelroTia
             if (start < 0) return Write(root, mark, "", keys, values, out laterOff);   // no block of ours here; write it the way a fresh file is made
 
             // A key can be set more than once inside the block; the last line counts.
-            var first = new int[keys.Length];
-            for (int i = 0; i < keys.Length; i++) first[i] = -1;
-            // Each match overwrites first[k], so it ends up at the last line for key k.
+            var lastLine = new int[keys.Length];
+            for (int i = 0; i < keys.Length; i++) lastLine[i] = -1;
+            // Each match overwrites lastLine[k], so it ends up at the last line for key k.
             for (int i = start + 1; i < end; i++)
             {
                 Match m = Setting.Match(lines[i]);
                 int k = m.Success ? KeyIndex(keys, m.Groups[1].Value) : -1;
-                if (k >= 0) first[k] = i;
+                if (k >= 0) lastLine[k] = i;
             }
             int tidied = 0;
             bool changed = false;
@@ -180,7 +180,7 @@ namespace TelroTia
                 Match m = Setting.Match(lines[i]);
                 int k = m.Success ? KeyIndex(keys, m.Groups[1].Value) : -1;
                 if (k < 0) continue;
-                if (first[k] != i)
+                if (lastLine[k] != i)
                 {
                     lines[i] = "# " + lines[i].Trim() + "   (set again further down; the later line is used)";
                     tidied++;
@@ -189,7 +189,7 @@ namespace TelroTia
                 changed = true;
             }
             for (int i = 0; i < keys.Length; i++)
-                if (first[i] < 0) { added.Add(keys[i]); addedValues.Add(values[i]); }
+                if (lastLine[i] < 0) { added.Add(keys[i]); addedValues.Add(values[i]); }
             if (changed)
             {
                 // The .bak is replaced on every write and holds the file as it was just before. A

@@ -340,9 +340,9 @@ public static class Setup {
         } catch (Exception) { }
         foreach (string conf in new string[] { "bnetserver.conf", "worldserver.conf" }) {
             string path = Path.Combine(root, "server", conf);
-            string[] expanded;
-            try { if (!File.Exists(path)) continue; expanded = File.ReadAllLines(path); } catch (Exception) { continue; }
-            foreach (string line in expanded) {
+            string[] lines;
+            try { if (!File.Exists(path)) continue; lines = File.ReadAllLines(path); } catch (Exception) { continue; }
+            foreach (string line in lines) {
                 Match m = ConfLine.Match(line);
                 if (!m.Success) continue;
                 for (int i = 0; i < InstallPathEndings.GetLength(0); i++) {

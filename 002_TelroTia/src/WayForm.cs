@@ -24,7 +24,7 @@ namespace TelroTia
                 b.Click += delegate { Way = pick; Close(); };
                 y += 74;
             }
-            Mk(Lang.T("host.way.cancel"), BtnKind.Small, H, 458, 116, 40).Click += delegate { Way = -1; Close(); };
+            Mk(Lang.T("host.way.cancel"), BtnKind.Small, 520, 458, 116, 40).Click += delegate { Way = -1; Close(); };
         }
 
         protected override void OnPaint(PaintEventArgs e)
