@@ -224,7 +224,7 @@ namespace TelroTia
             // gets a quoted name, falling back to llama3.2:3b when none is chosen.
             string[] values = c.On
                 ? new string[] { "1", "1", c.Swearing ? "1" : "0", "1", "\"" + c.Model + "\"" }
-                : new string[] { "0", "0", "0", "0", "\"" + (c.Model.Length > 0 ? c.Model : "llama3.2:3b") + "\"" };
+                : new string[] { "0", "0", "0", "0", "\"" + (c.Model.Length > 0 ? c.Model : BotChat.Better) + "\"" };
             string note = c.On
                 ? "on, " + c.Model + (c.Swearing ? ", swearing allowed" : "") + " (set by the launcher's AI BOTS tab; change it there)"
                 : "off (set by the launcher's AI BOTS tab; change it there)";
@@ -247,9 +247,7 @@ namespace TelroTia
         public static bool OldChatOn(string root, out string model)
         {
             bool on;
-            string m;
-            BotChat.Read(root, out on, out m);
-            model = m;
+            BotChat.Read(root, out on, out model);
             return on;
         }
 

@@ -144,15 +144,15 @@ namespace TelroTia
             List<string> have = BotChat.Models();
             var gone = new List<string>();
             foreach (AiTier t in tiers) gone.Add(t.Model);
-            gone.Add("llama3.2:3b");
-            gone.Add("llama3.2:1b");
+            gone.Add(BotChat.Better);
+            gone.Add(BotChat.Small);
             foreach (string m in gone)
             {
                 if (Cancel || !BotChat.Has(have, m)) continue;
                 Step = Lang.T("ai.step.remove", m);
                 HttpWebRequest r = BotChat.Local("/api/delete", "DELETE", 30000);
                 BotChat.SendJson(r, "{\"model\":" + BotChat.Quote(m) + "}");
-                using (HttpWebResponse d = (HttpWebResponse)r.GetResponse()) { }
+                using (r.GetResponse()) { }
                 // Dropping the name from `have` means a model listed twice in `gone` is deleted
                 // only once.
                 have.Remove(m);
@@ -346,7 +346,7 @@ namespace TelroTia
             string setup = null;
             for (int attempt = 0; attempt < 2; attempt++)
             {
-                setup = Download("https://ollama.com/download/OllamaSetup.exe",
+                setup = Download(BotChat.SetupUrl,
                                  Path.Combine(tempDir, "OllamaSetup.exe"), Lang.T("ai.step.download"));
                 if (setup == null) return;
                 Step = Lang.T("ai.step.verify"); Progress = -1f; Detail = "";
@@ -467,10 +467,9 @@ namespace TelroTia
             string url, good;
             // The download address and hash are taken from python.org's own manifest rather than
             // typed here.
-            string man = "https://www.python.org/ftp/python/3.12.10/windows-3.12.10.json";
             url = null; good = null;
             {
-                HttpWebRequest hr = (HttpWebRequest)WebRequest.Create(man);
+                HttpWebRequest hr = (HttpWebRequest)WebRequest.Create(AiBots.PythonIndex);
                 hr.UserAgent = "wow-forever-launcher";
                 hr.Timeout = 30000; hr.ReadWriteTimeout = 60000;
                 current = hr;
@@ -485,7 +484,7 @@ namespace TelroTia
                         {
                             Dictionary<string, object> d = e as Dictionary<string, object>;
                             object id;
-                            if (d == null || !d.TryGetValue("id", out id) || Convert.ToString(id) != "pythonembed-3.12-64") continue;
+                            if (d == null || !d.TryGetValue("id", out id) || Convert.ToString(id) != AiBots.PythonId) continue;
                             object u;
                             if (d.TryGetValue("url", out u)) url = Convert.ToString(u);
                             object h;

@@ -58,9 +58,9 @@ namespace TelroTia
             ramGb = BotChat.RamGb();
             BotChat.Read(root, out confOn, out confModel);
             later = BotChat.LaterFile(root);
-            model = confModel == "llama3.2:1b" || confModel == "llama3.2:3b" ? confModel : "llama3.2:3b";
+            model = confModel == BotChat.Small || confModel == BotChat.Better ? confModel : BotChat.Better;
             // On a small machine start on the small model, unless the chat is already on.
-            if (!confOn && ramGb > 0 && ramGb < 16) model = "llama3.2:1b";
+            if (!confOn && ramGb > 0 && ramGb < 16) model = BotChat.Small;
 
             Text = Lang.T("chat.title");
             ClientSize = new Size(W, H);
@@ -79,8 +79,8 @@ namespace TelroTia
 
             btnBetter = Mk(Lang.T("chat.better"), BtnKind.Small, 44, 362, 290, 32);
             btnSmall = Mk(Lang.T("chat.small"), BtnKind.Small, 346, 362, 290, 32);
-            btnBetter.Click += delegate { model = "llama3.2:3b"; RefreshButtons(); };
-            btnSmall.Click += delegate { model = "llama3.2:1b"; RefreshButtons(); };
+            btnBetter.Click += delegate { model = BotChat.Better; RefreshButtons(); };
+            btnSmall.Click += delegate { model = BotChat.Small; RefreshButtons(); };
 
             // The label of btnOn is set in RefreshButtons() - it depends on what's already pulled.
             btnOn = Mk("", BtnKind.Small, 44, 458, 210, 40);
@@ -123,8 +123,8 @@ namespace TelroTia
         void RefreshButtons()
         {
             bool idle = work == 0;
-            btnBetter.Selected = model == "llama3.2:3b";
-            btnSmall.Selected = model == "llama3.2:1b";
+            btnBetter.Selected = model == BotChat.Better;
+            btnSmall.Selected = model == BotChat.Small;
             btnBetter.Enabled = btnSmall.Enabled = idle;
 
             bool already = confOn && confModel == model;
@@ -134,7 +134,7 @@ namespace TelroTia
             btnOn.Enabled = idle;
             btnOff.Enabled = idle && confOn;
             btnRemove.Enabled = idle && (BotChat.ExePath() != null || ollamaUp)
-                && (list == null || BotChat.Has(list, "llama3.2:3b") || BotChat.Has(list, "llama3.2:1b"));
+                && (list == null || BotChat.Has(list, BotChat.Better) || BotChat.Has(list, BotChat.Small));
             // While working, the close button cancels.
             btnDone.Text = idle ? Lang.T("chat.close") : Lang.T("chat.stop");
             Invalidate();
@@ -228,13 +228,13 @@ namespace TelroTia
             }
             ollamaUp = true;
             List<string> have = BotChat.Models();
-            foreach (string m in new string[] { "llama3.2:3b", "llama3.2:1b" })
+            foreach (string m in new string[] { BotChat.Better, BotChat.Small })
             {
                 if (cancel || !BotChat.Has(have, m)) continue;
                 step = Lang.T("chat.step.remove", m);
                 HttpWebRequest rq = BotChat.Local("/api/delete", "DELETE", 30000);
                 BotChat.SendJson(rq, "{\"model\":" + BotChat.Quote(m) + "}");
-                using (var resp = (HttpWebResponse)rq.GetResponse()) { }
+                using (rq.GetResponse()) { }
             }
             pulled = BotChat.Models();
             Rest();
@@ -367,7 +367,7 @@ namespace TelroTia
         {
             bool click = dragging; dragging = false;
             if (!click && e.Button == MouseButtons.Left && rcLicense.Contains(Zoom.Un(e.Location)))
-                try { Process.Start(new ProcessStartInfo("https://www.llama.com/llama3_2/license/") { UseShellExecute = true }); }
+                try { Process.Start(new ProcessStartInfo(BotChat.LicenseUrl) { UseShellExecute = true }); }
                 catch (Exception) { }
             if (!click && e.Button == MouseButtons.Left && rcHelp.Contains(Zoom.Un(e.Location)))
             {
@@ -391,7 +391,7 @@ namespace TelroTia
 
             step = Lang.T("chat.step.download"); progress = 0; detail = "";
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-            var rq = (HttpWebRequest)WebRequest.Create("https://ollama.com/download/OllamaSetup.exe");
+            var rq = (HttpWebRequest)WebRequest.Create(BotChat.SetupUrl);
             rq.UserAgent = "wow-forever-launcher";
             rq.Timeout = 30000; rq.ReadWriteTimeout = 60000;
             current = rq;

@@ -213,8 +213,7 @@ public class HostForm : FriendFrame {
 		note = ""; noteColor = Color.Empty;
 		Run(1, delegate {
 			step = Lang.T("host.step.script");
-			Dictionary<string, string> r = Script("-On " +
-				"-Address auto -NoRestart");
+			Dictionary<string, string> r = Script("-On -Address auto -NoRestart");
 			string v;
 			st.Public = r.TryGetValue("PUBLIC", out v) ? v : "";
 			st.Lan = r.TryGetValue("LAN", out v) ? v : "";

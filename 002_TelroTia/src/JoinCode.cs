@@ -41,8 +41,8 @@ namespace TelroTia
         public byte[] CaHash;       // 16-byte fingerprint of the realm's CA
         public string Name = "";
         // The realm's public key and region group; the built-in ones are left out of the code.
-        public string PublicKey = "02596F0D0C061A8B30745988FD72C59E29EC367FB0F341F28E0F08D037BAFC69";
-        public int RegionGroup = 8;
+        public string PublicKey = BuiltInKey;
+        public int RegionGroup = BuiltInGroup;
 
         /// <summary>
         /// Writes version, flags, the address part and the LAN address; Finish adds the rest. Flag

@@ -93,8 +93,7 @@ namespace TelroTia
             catch (EntryPointNotFoundException) { }
             catch (DllNotFoundException) { }
             catch (Exception) { return false; }
-            Rectangle wa = Screen.PrimaryScreen.WorkingArea;
-            r = wa;
+            r = Screen.PrimaryScreen.WorkingArea;
             front = true;
             return true;
         }

@@ -243,8 +243,7 @@ namespace TelroTia
                 token = tok;
                 foreach (TcpListener l in made)
                 {
-                    TcpListener me = l;
-                    new Thread(delegate () { AcceptLoop(me); }) { IsBackground = true }.Start();
+                    new Thread(delegate () { AcceptLoop(l); }) { IsBackground = true }.Start();
                 }
             }
         }
