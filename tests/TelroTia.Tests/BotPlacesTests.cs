@@ -11,7 +11,7 @@ using Xunit;
 
 namespace TelroTia.Tests
 {
-    // Bots / settings (T9), AI bots (T10) and auto-restart (T11), and the rules they rest on.
+    // Bots / settings, AI bots and auto-restart, and the rules they rest on.
     public class BotPlacesTests : ConfRoot
     {
         static void Click(Form f, string key)

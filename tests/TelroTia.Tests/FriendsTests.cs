@@ -10,7 +10,7 @@ using Xunit;
 
 namespace TelroTia.Tests
 {
-    // Host for friends (T7) and Join a friend (T8), their windows run here as the launcher opens
+    // Host for friends and Join a friend, their windows run here as the launcher opens
     // them, with the run's realm certificates and its login port on 1119.
     [Collection("tunnel")]
     public class FriendsTests : LaunchRoot

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace TelroTia.Tests
 {
-    // The game folder, its build rules, untested builds and PLAY NOW (T11, T12, T13). Setup's
+    // The game folder, its build rules, untested builds and PLAY NOW. Setup's
     // build lists are shared, so they are restored after each test, and this realm gives them the
     // values other tests set or read: 70862 and 70840 first, 70862 / 70880 known, patch 10.2.7.
     public class GameTests : LaunchRoot, IDisposable
