@@ -171,8 +171,9 @@ namespace TelroTia
             try { File.WriteAllText(TunnelState.StopFile(root), "stop"); }
             catch (Exception) { }
             // Stop waits up to 40 × 250 ms = 10 s for the host to see the stop file. A pid only
-            // counts as the host while it runs under this executable's process name.
-            for (int i = 0; i < 40 && TunnelState.Alive(st.Pid, Process.GetCurrentProcess().ProcessName); i++)
+            // counts as the host while it runs from this process's program file.
+            string program = Process.GetCurrentProcess().MainModule.FileName;
+            for (int i = 0; i < 40 && TunnelState.Alive(st.Pid, program); i++)
                 Thread.Sleep(250);
             foreach (int pid in new int[] { st.Pid, st.CfPid })
             {
@@ -182,9 +183,9 @@ namespace TelroTia
                     using (Process p = Process.GetProcessById(pid))
                     {
                         if (p.HasExited) continue;
-                        // Each is killed only while its pid still carries its name (the host runs
-                        // under this executable's), since a pid may have been reused.
-                        if (pid == st.Pid ? TunnelState.Alive(pid, Process.GetCurrentProcess().ProcessName) : p.ProcessName.StartsWith("cloudflared")) p.Kill();
+                        // Each is killed only while its pid still runs its program (the host this
+                        // process's file, cloudflared its own name), since a pid may have been reused.
+                        if (pid == st.Pid ? TunnelState.Alive(pid, program) : p.ProcessName.StartsWith("cloudflared")) p.Kill();
                     }
                 }
                 catch (Exception) { }

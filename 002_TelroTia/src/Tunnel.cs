@@ -66,14 +66,16 @@ namespace TelroTia
             try { File.Delete(StateFile(root)); } catch (Exception) { }
         }
 
-        // True while pid runs under that process name.
-        public static bool Alive(int pid, string processName)
+        // True while pid runs from that program file. Its main module's file is compared, not the
+        // process name: under Mono a process names itself after its program, but another Mono
+        // process is named after the runtime, whose file is the main module of both.
+        public static bool Alive(int pid, string program)
         {
             if (pid <= 0) return false;
             try
             {
                 using (Process p = Process.GetProcessById(pid))
-                    return !p.HasExited && string.Equals(p.ProcessName, processName, StringComparison.OrdinalIgnoreCase);
+                    return !p.HasExited && string.Equals(p.MainModule.FileName, program, StringComparison.OrdinalIgnoreCase);
             }
             catch (Exception) { return false; }
         }

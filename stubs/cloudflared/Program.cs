@@ -5,10 +5,12 @@
 // The TLS certificate (for *.trycloudflare.com, from a test CA the run trusts) is the PKCS#12 file
 // that CLOUDFLARED_STANDIN_PFX names.
 using System;
+using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Security;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Security.Authentication;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
@@ -24,6 +26,14 @@ namespace CloudflaredStandIn
 
         static int Main(string[] args)
         {
+            // The keeper that each stand-in starts (below): once that stand-in has gone, even by a
+            // kill, which runs no ProcessExit, it drops the stand-in's line.
+            if (args.Length == 2 && args[0] == "--keeper")
+            {
+                while (Directory.Exists("/proc/" + args[1])) Thread.Sleep(500);
+                StubHosts.Set(Tag, null);
+                return 0;
+            }
             int u = Array.IndexOf(args, "--url");
             Match url = Regex.Match(u >= 0 && u + 1 < args.Length ? args[u + 1] : "", @"^https?://([^:/]+):(\d+)/?$");
             if (args.Length == 0 || args[0] != "tunnel" || !url.Success)
@@ -45,6 +55,8 @@ namespace CloudflaredStandIn
             Log("INF Requesting new quick Tunnel on trycloudflare.com...");
             StubHosts.Set(Tag, "127.0.0.1 " + label + ".trycloudflare.com");
             AppDomain.CurrentDomain.ProcessExit += delegate { StubHosts.Set(Tag, null); };
+            Process.Start(new ProcessStartInfo(Assembly.GetEntryAssembly().Location, "--keeper " + Process.GetCurrentProcess().Id)
+                { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true }).Dispose();
             new Thread(WatchParent) { IsBackground = true }.Start();
             Log("INF Your quick Tunnel has been created! Visit it at: https://" + label + ".trycloudflare.com");
             Log("INF Registered tunnel connection connIndex=0 location=this-machine protocol=tcp");

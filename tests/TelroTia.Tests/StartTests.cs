@@ -165,21 +165,19 @@ namespace TelroTia.Tests
         }
 
         [Fact]
-        public void TunnelHostRestartsCloudflaredBehindTheBridgeUntilItsStopFile()
+        public void TunnelHostRestartsCloudflaredBehindTheBridgeUntilTurnedOff()
         {
             Directory.CreateDirectory(Cloudflared.Dir(root));
             File.Copy(fx.StandIn, Cloudflared.Exe(root));
             using (Process host = Start(root, root, "--tunnel-host"))
             {
-                int first = 0, last = 0;
                 try
                 {
                     TunnelState st = Ready(root, 0);
-                    first = st.CfPid;
                     Assert.True(TunnelEndpoint.ForLabel(st.Label).Ping(st.Token, 8000, out int ms)[1119]);
-                    using (Process cf = Process.GetProcessById(first)) cf.Kill();
-                    last = Ready(root, first).CfPid;
-                    File.WriteAllText(TunnelState.StopFile(root), "stop");
+                    using (Process cf = Process.GetProcessById(st.CfPid)) cf.Kill();
+                    int last = Ready(root, st.CfPid).CfPid;
+                    Step("StartTunnelTests.TurnOff");
                     Assert.True(host.WaitForExit(20000));
                     Assert.Equal(0, host.ExitCode);
                     Assert.Null(TunnelState.Load(root));
@@ -189,11 +187,12 @@ namespace TelroTia.Tests
                 finally
                 {
                     if (!host.HasExited) host.Kill();
-                    TunnelFixture.DropHostsLines("# cloudflared-standin " + first);
-                    TunnelFixture.DropHostsLines("# cloudflared-standin " + last);
                 }
             }
         }
+
+        // Turn off, as Host for friends does it in the launcher.
+        static void TurnOff() { TunnelHost.Stop(Setup.FindRoot()); }
 
         static bool Exited(int pid)
         {

@@ -98,7 +98,7 @@ namespace TelroTia.Tests
             OpenSsl("pkcs12 -export -out " + name + ".pfx -inkey " + name + ".key -in " + name + ".pem -certfile " + ca + ".pem -passout pass: -certpbe PBE-SHA1-3DES -keypbe PBE-SHA1-3DES -macalg sha1");
         }
 
-        // The stand-in, killed, cannot take its own hosts line away.
+        // tunnelweb, killed, cannot take its own hosts line away.
         public static void DropHostsLines(string mark)
         {
             File.WriteAllLines("/etc/hosts", Array.FindAll(File.ReadAllLines("/etc/hosts"), x => !x.EndsWith(mark)));

@@ -56,7 +56,6 @@ namespace TelroTia.Tests
                     cf.Kill();
                     cf.WaitForExit();
                     bridge.Stop();
-                    TunnelFixture.DropHostsLines("# cloudflared-standin " + cf.Id);
                 }
             }
         }
